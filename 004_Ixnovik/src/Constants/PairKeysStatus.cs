@@ -1,0 +1,13 @@
+namespace Ixnovik.Constants
+{
+    /// <summary>
+    /// Order gives the numeric values 0 to 3, so reordering changes any stored integer.
+    /// </summary>
+    public enum PairKeysStatus
+    {
+        Unpaired,
+        PrimaryKeyPaired,
+        ForeignKeysPaired,
+        AllPaired
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixnovik.Databases.Models {
+	/// <summary>
+	/// Declares only the remote app name and adds no fields of its own.
+	/// </summary>
+	public class Goal : AccountRelatedModel {
+		protected override string RemoteAppName => "goals";
+	}
+}

@@ -1,0 +1,7 @@
+namespace Ixnovik.Events
+{
+    /// <summary>
+    /// Handler signature for download events.
+    /// </summary>
+    public delegate void Downloading(object sender, DownloadEventArgs args);
+}

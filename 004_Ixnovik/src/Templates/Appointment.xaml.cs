@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ixnovik.Templates
+{
+    [XamlFilePath("Templates/Calendr/Appointment.xaml")]
+    public partial class Appointment : DataTemplate
+    {
+        public Appointment()
+        {
+            // Loads the Appointment.xaml layout into this template; without it, no cell content is
+            // defined.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ixnovik.Templates
+{
+    [XamlFilePath("Templates/Common/Country.xaml")]
+    public partial class Country : DataTemplate
+    {
+        public Country()
+        {
+            // Loads the Country.xaml layout; without this call the template defines no content.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ixnovik.Templates
+{
+    [XamlFilePath("Templates/Common/HomeMenuHeader.xaml")]
+    public partial class HomeMenuHeader : DataTemplate
+    {
+        public HomeMenuHeader()
+        {
+            // Loads the HomeMenuHeader.xaml layout; without this call the template defines no
+            // content.
+            InitializeComponent();
+        }
+    }
+}

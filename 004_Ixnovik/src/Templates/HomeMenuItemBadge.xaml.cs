@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ixnovik.Templates
+{
+    [XamlFilePath("Templates/Common/HomeMenuItemBadge.xaml")]
+    public partial class HomeMenuItemBadge : DataTemplate
+    {
+        public HomeMenuItemBadge()
+        {
+            // Loads the HomeMenuItemBadge.xaml layout; without it, badge cells have no content.
+            InitializeComponent();
+        }
+    }
+}

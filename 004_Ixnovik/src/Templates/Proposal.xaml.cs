@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ixnovik.Templates
+{
+    public partial class Proposal : DataTemplate
+    {
+        /// <summary>
+        /// Builds the template content from its XAML; call before use.
+        /// </summary>
+        public Proposal()
+        {
+            InitializeComponent();
+        }
+    }
+}
