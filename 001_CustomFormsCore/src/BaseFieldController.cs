@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CustomForms.Core.Events;
 using CustomForms.Core.Extensions;
 using CustomForms.Core.Fields;
-using CustomForms.Core.Fields.Arguments;
 using Newtonsoft.Json.Linq;
 
 namespace CustomForms.Core

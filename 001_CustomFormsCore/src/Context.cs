@@ -25,10 +25,10 @@ namespace CustomForms.Core
         public Context(string formDefinition)
         {
             FormDefinition = JObject.Parse(formDefinition);
-            // Data and TempData are both taken from the same "context" object, so an edit made
-            // through one is seen through the other.
             this.Data = FormDefinition["context"] as JObject ?? new JObject();
-            this.TempData = FormDefinition["context"] as JObject ?? new JObject();
+            // Temporary data, such as signature strokes, is kept apart from the answers, under
+            // "temporary" in Data (the app drops that key when it saves the answers).
+            this.TempData = Data["temporary"] as JObject ?? new JObject();
             this.Pages = FormDefinition["pages"];
             this.Workflow = FormDefinition["workflow"];
             // Falls back to the "modals" section when the definition has no "groups" section.
@@ -52,6 +52,11 @@ namespace CustomForms.Core
         public JObject GetPageData(string pageName)
         {
             return Data[pageName] as JObject ?? new JObject();
+        }
+
+        public void UpdatePageData(string pageName, JObject pageData)
+        {
+            Data[pageName] = pageData;
         }
 
         public JToken GetFieldValue(string path)
@@ -94,6 +99,33 @@ namespace CustomForms.Core
             }
             
             Data["media"][pageName][fieldPath] = mediaData;
+        }
+
+        /// <summary>
+        /// Writes data at a field path such as "p1.items[0].sig" in TempData, creating the objects
+        /// and arrays on the way.
+        /// </summary>
+        public void UpdateTemporary(string path, JToken data)
+        {
+            JToken node = TempData;
+            var parts = path.Replace("]", string.Empty).Split('.', '[');
+            for (var i = 0; i < parts.Length; i++)
+            {
+                var array = node as JArray;
+                object key = array != null ? (object)int.Parse(parts[i]) : parts[i];
+                while (array != null && array.Count <= (int)key)
+                {
+                    array.Add(JValue.CreateNull());
+                }
+
+                var last = i == parts.Length - 1;
+                if (last || !(node[key] is JContainer))
+                {
+                    node[key] = last ? data : int.TryParse(parts[i + 1], out _) ? (JToken)new JArray() : new JObject();
+                }
+                node = node[key];
+            }
+            Data["temporary"] = TempData;
         }
 
         public string GetResultData()

@@ -88,5 +88,24 @@ namespace CustomForms.Core
         {
             ModalData = PageData[ModalName] as JObject ?? new JObject();
         }
+
+        private void SetupData()
+        {
+            PageData = Context.GetPageData(PageName);
+        }
+
+        /// <summary>
+        /// Stores the field's value in the modal data and passes the change on to the modal field.
+        /// </summary>
+        private void OnFieldChanged(object sender, ValueChangedArgs args)
+        {
+            var field = (CustomField)sender;
+            ModalData[field.Name] = field.Value == null ? null : JToken.FromObject(field.Value);
+            if (args.Actor == Actor.Element)
+            {
+                WasAltered = true;
+            }
+            OnModalChanged?.Invoke(this, args);
+        }
     }
 }

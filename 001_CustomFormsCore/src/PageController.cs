@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using CustomForms.Core.Events;
 using CustomForms.Core.Expressions;
 using CustomForms.Core.Fields;
 using CustomForms.Core.Validations.Messages;
@@ -117,6 +118,29 @@ namespace CustomForms.Core
                     this.Errors.AddRange(field.Errors);
                 }
             }
+        }
+
+        private void SetupData()
+        {
+            PageData = Context.GetPageData(PageName);
+        }
+
+        /// <summary>
+        /// Stores the field's value in the page data, then lets every field of the page follow it.
+        /// </summary>
+        private void OnFieldChanged(object sender, ValueChangedArgs args)
+        {
+            var field = (CustomField)sender;
+            PageData[field.Name] = field.Value == null ? null : JToken.FromObject(field.Value);
+            UpdatePageData();
+            UpdateAllFieldsState();
+        }
+
+        /// <summary>
+        /// The enabled state is not part of the page data; the front end listens to the field itself.
+        /// </summary>
+        private void OnFieldEnabledChanged(object sender, ValueChangedArgs args)
+        {
         }
     }
 }

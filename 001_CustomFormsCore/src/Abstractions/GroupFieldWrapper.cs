@@ -86,5 +86,15 @@ namespace CustomForms.Core.Abstractions
         {
             Index = index;
         }
+
+        /// <summary>
+        /// Stores the field's value in this entry's data, which is the entry's item in the group value.
+        /// </summary>
+        private void OnValueChanged(object sender, ValueChangedArgs args)
+        {
+            var field = (CustomField)sender;
+            Data[field.Name] = field.Value == null ? null : JToken.FromObject(field.Value);
+            GroupChanged?.Invoke(this, args);
+        }
     }
 }

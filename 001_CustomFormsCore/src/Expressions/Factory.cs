@@ -24,7 +24,7 @@ namespace CustomForms.Core.Expressions
 
                 // If the first item is not a known operator, the untouched original array is used,
                 // so a list like ["a","b"] keeps its first element.
-                return expression ?? new PlainArray(context, token as JArray);
+                return (Node)expression ?? new PlainArray(context, token as JArray);
             }
 
             if (token.Type == JTokenType.String)

@@ -2,7 +2,6 @@ namespace CustomForms.Core.Fields
 {
 	using System;
 	using System.Collections.Generic;
-using CustomForms.Core.Dataset;
 using CustomForms.Core.Events;
 using CustomForms.Core.Expressions;
 using Newtonsoft.Json.Linq;

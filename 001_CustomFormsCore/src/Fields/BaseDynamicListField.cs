@@ -3,7 +3,6 @@ namespace CustomForms.Core.Fields
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using CustomForms.Core.Dataset;
     using CustomForms.Core.Events;
     using CustomForms.Core.Expressions;
     using Newtonsoft.Json.Linq;

@@ -1,7 +1,6 @@
 namespace CustomForms.Core.Fields
 {
     using System;
-    using CustomForms.Core.Dataset;
 using Newtonsoft.Json.Linq;
 
     public abstract class BooleanField : CustomField

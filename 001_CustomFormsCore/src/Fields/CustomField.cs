@@ -432,6 +432,14 @@ namespace CustomForms.Core.Fields
         }
 
         /// <summary>
+        /// Stores data for this field in the form's temporary data, where GetTemporaryData(Path) finds it.
+        /// </summary>
+        protected virtual void UpdateTemporary(JToken data)
+        {
+            Context.UpdateTemporary(Path, data);
+        }
+
+        /// <summary>
         /// Handles setting and invoking ChangedEvent.
         /// </summary>
         protected void OnValueChanged(ValueChangedArgs args)
@@ -504,7 +512,7 @@ namespace CustomForms.Core.Fields
                 {
                     //there is an initial expression so evaluate it
                     var node = Factory.CreateNode(Context, initialExpression);
-                    value = node?.Evaluate(path: Path);
+                    value = node?.Evaluate(Path);
                     // Called even when the node or its result is null, so ValueChanged can fire
                     // with a null value.
                     UpdateValue(value, actor: Actor.Automatic);
@@ -732,7 +740,7 @@ namespace CustomForms.Core.Fields
         /// </summary>
         protected virtual object EvaluateCalculatedValue()
         {
-            return CalculatedValueExpression.Evaluate(path: Path);
+            return CalculatedValueExpression.Evaluate(Path);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 namespace CustomForms.Core.Fields
 {
     using System;
-    using CustomForms.Core.Modal;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

@@ -1,6 +1,5 @@
 namespace CustomForms.Core.Fields
 {
-    using CustomForms.Core.Modal;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

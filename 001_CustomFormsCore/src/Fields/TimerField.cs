@@ -107,5 +107,17 @@ namespace CustomForms.Core.Fields
             timer += TimeSpan.FromMilliseconds(Interval);
             SetValue();
         }
+
+        /// <summary>
+        /// Writes the start, the stopped flag and the elapsed time (as the time of day of "timer")
+        /// into the value, and reports it so that the page stores it.
+        /// </summary>
+        private void SetValue()
+        {
+            Value[STARTED_AT] = InitialTime;
+            Value[STOPPED] = stopped;
+            Value[TIMER] = DateTime.MinValue + timer;
+            UpdateValue(Value, Events.Actor.Automatic);
+        }
     }
 }
