@@ -558,8 +558,9 @@ namespace IxnoVikCaltavikSoftware
             {
                 string u = NormalizeGuiUrl(url);
                 if (string.IsNullOrWhiteSpace(u)) throw new Exception("No GUI address is configured.");
-                // Opening through the shell lets the default browser handle the URL.
-                Process.Start(new ProcessStartInfo(u) { UseShellExecute = true });
+                // Opening through the shell lets the default browser handle the URL. Mono cannot hand
+                // a URL to the shell, so there the desktop's opener, xdg-open, is asked directly.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", "\"" + u + "\"") : new ProcessStartInfo(u) { UseShellExecute = true });
                 statusLabel.Text = "Opened GUI: " + u;
             }
             catch (Exception e) { MessageBox.Show("Could not open GUI:\n" + e.Message, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error); }
@@ -642,7 +643,7 @@ namespace IxnoVikCaltavikSoftware
         private void EditVeeder(VeederSite existing, VeederSite prefill)
         {
             VeederSite vs = existing ?? prefill ?? new VeederSite();
-            using (Form f = NewEditor("Veeder-Root Site", 650, 690))
+            using (Form f = NewEditor("Veeder-Root Site", 650, 800))
             {
                 Dictionary<string, TextBox> fields = new Dictionary<string, TextBox>();
                 int y = 70;
@@ -787,7 +788,7 @@ namespace IxnoVikCaltavikSoftware
 
         private void EditCustom(Profile existing)
         {
-            using (Form f = NewEditor("Custom Profile", 650, 590))
+            using (Form f = NewEditor("Custom Profile", 650, 670))
             {
                 Dictionary<string, TextBox> fields = new Dictionary<string, TextBox>();
                 int y = 70;
