@@ -2,8 +2,6 @@
 
 using Ixnovik.Databases.Models;
 using Ixnovik.Events;
-using Ixnovik.Models;
-using Ixnovik.Utils;
 using Ixnovik.ViewModels;
 using Xamarin.Forms.Xaml;
 
@@ -23,7 +21,7 @@ namespace Ixnovik.Pages
             set => base.BindingContext = value;
         }
 
-        public Addresses(Company company, OnItemSelected onItemSelected = null) : base(onItemSelected)
+        public Addresses(Databases.Models.Company company, OnItemSelected onItemSelected = null) : base(onItemSelected)
         {
             // Builds the XAML-defined view before the binding context is assigned.
             InitializeComponent();

@@ -2,7 +2,6 @@
 
 using Ixnovik.Databases.Models;
 using Ixnovik.Events;
-using Ixnovik.Models;
 using Ixnovik.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

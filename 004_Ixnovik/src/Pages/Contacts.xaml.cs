@@ -2,8 +2,6 @@
 
 using Ixnovik.Databases.Models;
 using Ixnovik.Events;
-using Ixnovik.Models;
-using Ixnovik.Utils;
 using Ixnovik.ViewModels;
 using Xamarin.Forms.Xaml;
 
@@ -22,7 +20,7 @@ namespace Ixnovik.Pages
             set => base.BindingContext = value;
         }
 
-        public Contacts(Company company, OnItemSelected onItemSelected = null) : base(onItemSelected)
+        public Contacts(Databases.Models.Company company, OnItemSelected onItemSelected = null) : base(onItemSelected)
         {
             InitializeComponent();
 

@@ -2,7 +2,6 @@
 
 using Ixnovik.Databases.Models;
 using Ixnovik.Events;
-using Ixnovik.Models;
 using Ixnovik.ViewModels;
 using Xamarin.Forms.Xaml;
 
@@ -21,7 +20,7 @@ namespace Ixnovik.Pages
             set => base.BindingContext = value;
         }
 
-        public Opportunities(Company company, OnItemSelected onItemSelected = null) : base(onItemSelected)
+        public Opportunities(Databases.Models.Company company, OnItemSelected onItemSelected = null) : base(onItemSelected)
         {
             InitializeComponent();
 

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Calendr/Appointment.xaml")]
     public partial class Appointment : DataTemplate
     {
         public Appointment()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Calendr/AppointmentsGroup.xaml")]
     public partial class AppointmentsGroup : DataTemplate
     {
         public AppointmentsGroup()

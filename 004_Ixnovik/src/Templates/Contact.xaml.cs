@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/Contact.xaml")]
     public partial class Contact : DataTemplate
     {
         public Contact()

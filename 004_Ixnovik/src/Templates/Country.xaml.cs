@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/Country.xaml")]
     public partial class Country : DataTemplate
     {
         public Country()

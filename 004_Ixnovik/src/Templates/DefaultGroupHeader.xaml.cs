@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/DefaultGroupHeader.xaml")]
     public partial class DefaultGroupHeader : DataTemplate
     {
         public DefaultGroupHeader()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/HomeMenuHeader.xaml")]
     public partial class HomeMenuHeader : DataTemplate
     {
         public HomeMenuHeader()

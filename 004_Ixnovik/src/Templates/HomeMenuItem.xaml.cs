@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/HomeMenuItem.xaml")]
     public partial class HomeMenuItem : DataTemplate
     {
         public HomeMenuItem()

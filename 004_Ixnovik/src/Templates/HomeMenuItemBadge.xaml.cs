@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/HomeMenuItemBadge.xaml")]
     public partial class HomeMenuItemBadge : DataTemplate
     {
         public HomeMenuItemBadge()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ixnovik.Templates
 {
-    [XamlFilePath("Templates/Common/Loading.xaml")]
     public partial class Loading : DataTemplate
     {
         public Loading()

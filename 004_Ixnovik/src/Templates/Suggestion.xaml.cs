@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 namespace Ixnovik.Templates
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Templates/Calendr/Suggestion.xaml")]
     public partial class Suggestion : DataTemplate
     {
         public Suggestion()

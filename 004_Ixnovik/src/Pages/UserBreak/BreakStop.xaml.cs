@@ -2,7 +2,6 @@ using Ixnovik.Databases;
 using Ixnovik.Databases.Models;
 using Ixnovik.ViewModels.UserBreak;
 using Ixnovik.Events;
-using Ixnovik.Pages.CustomField;
 
 using Xamarin.Forms;
 

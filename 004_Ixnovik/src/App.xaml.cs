@@ -1,0 +1,101 @@
+using System.Linq;
+using Ixnovik.Constants;
+using Ixnovik.Databases;
+using Ixnovik.Gamification;
+using Ixnovik.Helpers;
+using Ixnovik.Pages;
+using Ixnovik.Serializers.Resolvers;
+using Ixnovik.Services;
+using Ixnovik.Sync;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+
+namespace Ixnovik
+{
+    public partial class App : Application
+    {
+        /// <summary>
+        /// Set while the user is away on purpose (phone call, camera), so coming back asks for no PIN.
+        /// </summary>
+        public static bool PreventPinRequest { get; set; }
+
+        public static bool IsInForeground { get; private set; }
+
+        public App()
+        {
+            InitializeComponent();
+
+            // Models travel as snake_case Django records. The resolver keeps the last resolved
+            // type's fields, so every serializer gets its own.
+            JsonConvert.DefaultSettings = () => new JsonSerializerSettings { ContractResolver = new DjangoContractResolver() };
+
+            AsyncHelper.RunSync(Db.Migrate);
+            AppConfig.GetData();
+
+            MainPage = !AppConfig.IsLoggedIn ? new Login()
+                : !AppConfig.InitialSyncComplete ? new LoadData()
+                : (Page)new Home();
+        }
+
+        protected override async void OnStart()
+        {
+            IsInForeground = true;
+            PinLock.Lock();
+
+            // After a restart nothing else starts the sync; the initial sync starts it itself.
+            if (AppConfig.IsLoggedIn && AppConfig.InitialSyncComplete)
+            {
+                await PeriodicJob.ScheduleJob();
+                MqttSyncClient.Instance.RunOnBackground();
+                await GamificationLoader.Instance.Load();
+            }
+
+            await SystemTimeCheck.Instance.Run();
+        }
+
+        protected override void OnSleep()
+        {
+            IsInForeground = false;
+        }
+
+        protected override async void OnResume()
+        {
+            IsInForeground = true;
+            PinLock.Lock();
+            MessagingCenter.Send(this, Signals.APP_RESUMED);
+            await SystemTimeCheck.Instance.Run();
+        }
+
+        /// <summary>
+        /// The page the user sees: the top modal, else the flyout detail's current page, else the root.
+        /// </summary>
+        public static Page CurrentPage()
+        {
+            var root = Current?.MainPage;
+            return root?.Navigation.ModalStack.LastOrDefault()
+                ?? ((root as FlyoutPage)?.Detail as NavigationPage)?.CurrentPage
+                ?? root;
+        }
+
+        /// <summary>
+        /// Stops the sync, wipes the local data and signs out. Both a sign-out (false) and a reset
+        /// ordered by the server (true) end on Login, whose initial sync fetches the data again.
+        /// </summary>
+        public static void ResetData(bool refetchData)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                MqttSyncClient.Instance.Stop();
+                await PeriodicJob.CancelJob();
+                GamificationLoader.Instance.Unload();
+                AppConfig.Clear();
+                Current.MainPage = new Login();
+            });
+        }
+
+        public static void Terminate()
+        {
+            DependencyService.Get<IProcess>().Terminate();
+        }
+    }
+}

@@ -1,0 +1,144 @@
+// Strongly typed access to AppResources.resx (what the resx code generator makes, in short form).
+using System.Globalization;
+using System.Resources;
+
+namespace Ixnovik.Localization
+{
+    internal static class AppResources
+    {
+        static ResourceManager resourceManager;
+
+        internal static ResourceManager ResourceManager =>
+            resourceManager ?? (resourceManager = new ResourceManager("Ixnovik.Localization.AppResources", typeof(AppResources).Assembly));
+
+        internal static CultureInfo Culture { get; set; }
+
+        internal static string AchievementUnlockedNotificationTitle => ResourceManager.GetString("AchievementUnlockedNotificationTitle", Culture);
+        internal static string ActivitiesMenuItem => ResourceManager.GetString("ActivitiesMenuItem", Culture);
+        internal static string Alert => ResourceManager.GetString("Alert", Culture);
+        internal static string AppointmentEnded => ResourceManager.GetString("AppointmentEnded", Culture);
+        internal static string AppointmentEndedTitle => ResourceManager.GetString("AppointmentEndedTitle", Culture);
+        internal static string AppointmentInProgressErrorMessage => ResourceManager.GetString("AppointmentInProgressErrorMessage", Culture);
+        internal static string AppointmentOutOfWorkingHours => ResourceManager.GetString("AppointmentOutOfWorkingHours", Culture);
+        internal static string AppointmentsMenuItem => ResourceManager.GetString("AppointmentsMenuItem", Culture);
+        internal static string AppointmentStarted => ResourceManager.GetString("AppointmentStarted", Culture);
+        internal static string AppointmentStartedTitle => ResourceManager.GetString("AppointmentStartedTitle", Culture);
+        internal static string AppVersion => ResourceManager.GetString("AppVersion", Culture);
+        internal static string BackupDatabase => ResourceManager.GetString("BackupDatabase", Culture);
+        internal static string BackupDatabaseComplete => ResourceManager.GetString("BackupDatabaseComplete", Culture);
+        internal static string BiometricAuthenticationTitle => ResourceManager.GetString("BiometricAuthenticationTitle", Culture);
+        internal static string Cancel => ResourceManager.GetString("Cancel", Culture);
+        internal static string CheckInConfirmation => ResourceManager.GetString("CheckInConfirmation", Culture);
+        internal static string CheckInDistance => ResourceManager.GetString("CheckInDistance", Culture);
+        internal static string CheckInDistantConfirmation => ResourceManager.GetString("CheckInDistantConfirmation", Culture);
+        internal static string CheckInLocationPermissionExplanation => ResourceManager.GetString("CheckInLocationPermissionExplanation", Culture);
+        internal static string CheckInNoLocation => ResourceManager.GetString("CheckInNoLocation", Culture);
+        internal static string CompaniesMenuItem => ResourceManager.GetString("CompaniesMenuItem", Culture);
+        internal static string CompanyNoProposals => ResourceManager.GetString("CompanyNoProposals", Culture);
+        internal static string CompanyWithProposals => ResourceManager.GetString("CompanyWithProposals", Culture);
+        internal static string ConfirmationAlert => ResourceManager.GetString("ConfirmationAlert", Culture);
+        internal static string ConfirmSingleDeviceLogin => ResourceManager.GetString("ConfirmSingleDeviceLogin", Culture);
+        internal static string ConnectionServer => ResourceManager.GetString("ConnectionServer", Culture);
+        internal static string ConnectionStatusConnected => ResourceManager.GetString("ConnectionStatusConnected", Culture);
+        internal static string ConnectionStatusConnectedIdle => ResourceManager.GetString("ConnectionStatusConnectedIdle", Culture);
+        internal static string ConnectionStatusConnectedSync => ResourceManager.GetString("ConnectionStatusConnectedSync", Culture);
+        internal static string ConnectionStatusConnecting => ResourceManager.GetString("ConnectionStatusConnecting", Culture);
+        internal static string ConnectionStatusDisconnected => ResourceManager.GetString("ConnectionStatusDisconnected", Culture);
+        internal static string ConnectionStatusStopped => ResourceManager.GetString("ConnectionStatusStopped", Culture);
+        internal static string CustomFormValidationError => ResourceManager.GetString("CustomFormValidationError", Culture);
+        internal static string Delete => ResourceManager.GetString("Delete", Culture);
+        internal static string DiagnosticsFailed => ResourceManager.GetString("DiagnosticsFailed", Culture);
+        internal static string DiagnosticsSent => ResourceManager.GetString("DiagnosticsSent", Culture);
+        internal static string DialogFingerprintRequest => ResourceManager.GetString("DialogFingerprintRequest", Culture);
+        internal static string DialogTitleWarning => ResourceManager.GetString("DialogTitleWarning", Culture);
+        internal static string DifferentUserLogged => ResourceManager.GetString("DifferentUserLogged", Culture);
+        internal static string DoCheckIn => ResourceManager.GetString("DoCheckIn", Culture);
+        internal static string DownloadAttachmentError => ResourceManager.GetString("DownloadAttachmentError", Culture);
+        internal static string DownloadingAttachment => ResourceManager.GetString("DownloadingAttachment", Culture);
+        internal static string DownloadingData => ResourceManager.GetString("DownloadingData", Culture);
+        internal static string EndMeeting => ResourceManager.GetString("EndMeeting", Culture);
+        internal static string Error => ResourceManager.GetString("Error", Culture);
+        internal static string ErrorFetchingLocation => ResourceManager.GetString("ErrorFetchingLocation", Culture);
+        internal static string FillReport => ResourceManager.GetString("FillReport", Culture);
+        internal static string FingerprintIncorrect => ResourceManager.GetString("FingerprintIncorrect", Culture);
+        internal static string GoalCompletionStreakMessage => ResourceManager.GetString("GoalCompletionStreakMessage", Culture);
+        internal static string GoalCompletionStreakOnceMessage => ResourceManager.GetString("GoalCompletionStreakOnceMessage", Culture);
+        internal static string GoalDeadlineClosedMessage => ResourceManager.GetString("GoalDeadlineClosedMessage", Culture);
+        internal static string GoalDeadlineDaysMessage => ResourceManager.GetString("GoalDeadlineDaysMessage", Culture);
+        internal static string GoalDeadlineTodayMessage => ResourceManager.GetString("GoalDeadlineTodayMessage", Culture);
+        internal static string GoalDeadlineTomorrowMessage => ResourceManager.GetString("GoalDeadlineTomorrowMessage", Culture);
+        internal static string InconsistenciesExplanation => ResourceManager.GetString("InconsistenciesExplanation", Culture);
+        internal static string LocationAccessWarning => ResourceManager.GetString("LocationAccessWarning", Culture);
+        internal static string LocationNotFound => ResourceManager.GetString("LocationNotFound", Culture);
+        internal static string LocationPermissionDisclaimer => ResourceManager.GetString("LocationPermissionDisclaimer", Culture);
+        internal static string LoginAuthorized => ResourceManager.GetString("LoginAuthorized", Culture);
+        internal static string LoginError => ResourceManager.GetString("LoginError", Culture);
+        internal static string LoginInvalid => ResourceManager.GetString("LoginInvalid", Culture);
+        internal static string LoginWithBiometry => ResourceManager.GetString("LoginWithBiometry", Culture);
+        internal static string MapMenuItem => ResourceManager.GetString("MapMenuItem", Culture);
+        internal static string MigrationRunning => ResourceManager.GetString("MigrationRunning", Culture);
+        internal static string MyProgressMenuItem => ResourceManager.GetString("MyProgressMenuItem", Culture);
+        internal static string NewAppointment => ResourceManager.GetString("NewAppointment", Culture);
+        internal static string NewCompany => ResourceManager.GetString("NewCompany", Culture);
+        internal static string NewContact => ResourceManager.GetString("NewContact", Culture);
+        internal static string No => ResourceManager.GetString("No", Culture);
+        internal static string NoAddressRegistered => ResourceManager.GetString("NoAddressRegistered", Culture);
+        internal static string NoAddressSelected => ResourceManager.GetString("NoAddressSelected", Culture);
+        internal static string NoAttachment => ResourceManager.GetString("NoAttachment", Culture);
+        internal static string NoContactRegistered => ResourceManager.GetString("NoContactRegistered", Culture);
+        internal static string NoContactSelected => ResourceManager.GetString("NoContactSelected", Culture);
+        internal static string NoteDescription => ResourceManager.GetString("NoteDescription", Culture);
+        internal static string NotInWorkingHours => ResourceManager.GetString("NotInWorkingHours", Culture);
+        internal static string ObtainingLocation => ResourceManager.GetString("ObtainingLocation", Culture);
+        internal static string Ok => ResourceManager.GetString("Ok", Culture);
+        internal static string OnABreak => ResourceManager.GetString("OnABreak", Culture);
+        internal static string OpenAttachment => ResourceManager.GetString("OpenAttachment", Culture);
+        internal static string Options => ResourceManager.GetString("Options", Culture);
+        internal static string PendingIncomingMessages => ResourceManager.GetString("PendingIncomingMessages", Culture);
+        internal static string PendingMessagesFetchFailed => ResourceManager.GetString("PendingMessagesFetchFailed", Culture);
+        internal static string PendingOutgoingMessages => ResourceManager.GetString("PendingOutgoingMessages", Culture);
+        internal static string PhoneCallEnded => ResourceManager.GetString("PhoneCallEnded", Culture);
+        internal static string PinIncorrect => ResourceManager.GetString("PinIncorrect", Culture);
+        internal static string PinRecoverTitle => ResourceManager.GetString("PinRecoverTitle", Culture);
+        internal static string ProcessedItems => ResourceManager.GetString("ProcessedItems", Culture);
+        internal static string ProcessingJournal => ResourceManager.GetString("ProcessingJournal", Culture);
+        internal static string ProcessPendingMessages => ResourceManager.GetString("ProcessPendingMessages", Culture);
+        internal static string ProposalAcceptedOn => ResourceManager.GetString("ProposalAcceptedOn", Culture);
+        internal static string ProposalCanceledOn => ResourceManager.GetString("ProposalCanceledOn", Culture);
+        internal static string ProposalDeniedOn => ResourceManager.GetString("ProposalDeniedOn", Culture);
+        internal static string ProposalExpiredOn => ResourceManager.GetString("ProposalExpiredOn", Culture);
+        internal static string ProposalOpenOn => ResourceManager.GetString("ProposalOpenOn", Culture);
+        internal static string Quit => ResourceManager.GetString("Quit", Culture);
+        internal static string RefusalReason => ResourceManager.GetString("RefusalReason", Culture);
+        internal static string RefusedMenuItem => ResourceManager.GetString("RefusedMenuItem", Culture);
+        internal static string ReloadDataAlert => ResourceManager.GetString("ReloadDataAlert", Culture);
+        internal static string SchedulingLongDateFormat => ResourceManager.GetString("SchedulingLongDateFormat", Culture);
+        internal static string SchedulingTimeFormat => ResourceManager.GetString("SchedulingTimeFormat", Culture);
+        internal static string SearchingPlaces => ResourceManager.GetString("SearchingPlaces", Culture);
+        internal static string SelectCompany => ResourceManager.GetString("SelectCompany", Culture);
+        internal static string SelectForm => ResourceManager.GetString("SelectForm", Culture);
+        internal static string SendingCredentials => ResourceManager.GetString("SendingCredentials", Culture);
+        internal static string SendingDiagnostics => ResourceManager.GetString("SendingDiagnostics", Culture);
+        internal static string SendVisitReport => ResourceManager.GetString("SendVisitReport", Culture);
+        internal static string SettingsMenuItem => ResourceManager.GetString("SettingsMenuItem", Culture);
+        internal static string SetupData => ResourceManager.GetString("SetupData", Culture);
+        internal static string SignOutAlert => ResourceManager.GetString("SignOutAlert", Culture);
+        internal static string StreetAddressNotFound => ResourceManager.GetString("StreetAddressNotFound", Culture);
+        internal static string SuggestionName => ResourceManager.GetString("SuggestionName", Culture);
+        internal static string SuggestionsMenuItem => ResourceManager.GetString("SuggestionsMenuItem", Culture);
+        internal static string SupportMenuItem => ResourceManager.GetString("SupportMenuItem", Culture);
+        internal static string SynchronizationProgress => ResourceManager.GetString("SynchronizationProgress", Culture);
+        internal static string SyncMenuItem => ResourceManager.GetString("SyncMenuItem", Culture);
+        internal static string SyncPending => ResourceManager.GetString("SyncPending", Culture);
+        internal static string SystemTimeIncorrect => ResourceManager.GetString("SystemTimeIncorrect", Culture);
+        internal static string TakeABreak => ResourceManager.GetString("TakeABreak", Culture);
+        internal static string TypeYourPin => ResourceManager.GetString("TypeYourPin", Culture);
+        internal static string ValidateCsatContactRequired => ResourceManager.GetString("ValidateCsatContactRequired", Culture);
+        internal static string ValidateRequired => ResourceManager.GetString("ValidateRequired", Culture);
+        internal static string VersionInfo => ResourceManager.GetString("VersionInfo", Culture);
+        internal static string VisitEnded => ResourceManager.GetString("VisitEnded", Culture);
+        internal static string VisitInProgress => ResourceManager.GetString("VisitInProgress", Culture);
+        internal static string WelcomeMessage => ResourceManager.GetString("WelcomeMessage", Culture);
+        internal static string Yes => ResourceManager.GetString("Yes", Culture);
+    }
+}
