@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials (the device): its data folder, app and device info, permissions, main thread and
-// errors. The data folder is IXNOVIK_DATA_DIR, or $HOME/.ixnovik when that is not set.
+// Stand-in for Xamarin.Essentials (the device): its data folder, app, device and battery info, permissions, main
+// thread and errors. The data folder is IXNOVIK_DATA_DIR, or $HOME/.ixnovik when that is not set.
 using System;
 using System.IO;
 using System.Reflection;
@@ -68,6 +68,14 @@ namespace Xamarin.Essentials
         public static string Manufacturer => File.Exists(VendorFile) ? File.ReadAllText(VendorFile).Trim() : "unknown";
         public static string Model => Environment.MachineName;
         public static DeviceIdiom Idiom => DeviceIdiom.Phone;
+    }
+
+    /// <summary>The machine's battery when it has one; else it runs on mains power, counted as full.</summary>
+    public static class Battery
+    {
+        private const string CapacityFile = "/sys/class/power_supply/BAT0/capacity";
+
+        public static double ChargeLevel => File.Exists(CapacityFile) ? int.Parse(File.ReadAllText(CapacityFile).Trim()) / 100.0 : 1.0;
     }
 
     public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }

@@ -35,6 +35,8 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
         /// <summary>Metres.</summary>
         public double? Accuracy { get; set; }
+        /// <summary>Metres per second.</summary>
+        public double? Speed { get; set; }
         public DateTimeOffset Timestamp { get; set; }
 
         /// <summary>Great-circle (haversine) distance.</summary>
@@ -55,6 +57,14 @@ namespace Xamarin.Essentials
 
     public class GeolocationRequest
     {
+        public GeolocationRequest() { }
+
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
+        {
+            DesiredAccuracy = accuracy;
+            Timeout = timeout;
+        }
+
         public TimeSpan Timeout { get; set; }
         public GeolocationAccuracy DesiredAccuracy { get; set; } = GeolocationAccuracy.Default;
     }
