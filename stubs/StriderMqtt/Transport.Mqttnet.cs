@@ -5,6 +5,7 @@ using System.Buffers;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
@@ -43,7 +44,8 @@ namespace StriderMqtt
             }
             if (args.Secure)
             {
-                options.WithTlsOptions(tls => tls.UseTls());
+                // Chain and host name are checked as a plain TLS client does; revocation is not (a local CA has no CRL).
+                options.WithTlsOptions(tls => tls.UseTls().WithRevocationMode(X509RevocationMode.NoCheck));
             }
 
             MqttClientConnectResult result;
