@@ -90,7 +90,7 @@ app.MapPost("/mobile/device/register/", async (HttpRequest request) =>
             ["device_id"] = oldId, ["client_id"] = oldId, ["new_device_id"] = deviceId, ["new_client_id"] = deviceId });
         store.Save("mobile.device", old.Pk, user.Account, new JsonObject { ["was_deleted"] = true });
     }
-    int.TryParse((string)body["app_build"], out var build);
+    int.TryParse(body["app_build"]?.ToString(), out var build);
     var device = store.Save("mobile.device", store.Device(deviceId)?.Pk, user.Account, new JsonObject {
         ["account"] = user.Account, ["user"] = user.Pk, ["device_id"] = deviceId, ["app_version"] = (string)body["app_version"],
         ["app_build"] = build, ["os"] = (string)body["os"], ["os_version"] = (string)body["os_version"],
@@ -102,6 +102,7 @@ app.MapGet("/mobile/download/bundle/", (HttpRequest request) =>
 {
     var user = QueryUser(request);
     if (user == null) return Unauthorized("Invalid credentials.");
+    if (string.IsNullOrEmpty(request.Query["client_id"])) return Results.BadRequest("client_id is required.");
     var (text, rev) = store.Bundle(user.Account);
     var output = new MemoryStream();
     using (var gzip = new GZipStream(output, CompressionLevel.Optimal, true))
@@ -138,7 +139,7 @@ app.MapPost("/mobile/receive_database/", async (HttpRequest request) =>
     if (file == null) return Results.BadRequest("The file part is missing.");
     var folder = Path.Combine(store.Folder, "uploads", Path.GetFileName(form["device_id"].ToString()));
     Directory.CreateDirectory(folder);
-    var target = Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".db");
+    var target = Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".db");
     using (var output = File.Create(target))
         await file.CopyToAsync(output);
     return Json(new JsonObject { ["status"] = "received", ["size"] = file.Length });
