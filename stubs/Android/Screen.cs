@@ -1,0 +1,441 @@
+// The phone's screen, as text: it shows the page on top (title, labels, fields, buttons, list rows, menu, toolbar,
+// tabs, alerts and action sheets) and takes commands (README "The app on the phone stand-in"):
+//   tap <text> | type <field> = <text> | back | wait <seconds or text> | pause | resume | hangup | screen
+// Tests drive it in-process through Render() and Execute(line); the launcher through RunConsole.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using TextView = Android.Widget.TextView;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using Application = Xamarin.Forms.Application;
+
+namespace PhoneStandIn
+{
+    public sealed class Screen
+    {
+        public static Screen Current { get; } = new Screen();
+
+        Application app;
+        Activity activity;
+        readonly List<object> dialogs = new List<object>();
+        HashSet<Page> shown = new HashSet<Page>();
+        readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+        Screen() { }
+
+        /// <summary>The application on the screen (set by LoadApplication).</summary>
+        public Application App => app;
+
+        /// <summary>The innermost page on view: the top modal page, or the current page inside the main page.</summary>
+        public Page TopPage => UiThread.Run(() => Chain().LastOrDefault()).Result;
+
+        internal void Show(Application application, Activity owner)
+        {
+            app = application;
+            activity = owner;
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (_, a) => dialogs.Add(a));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (_, a) => dialogs.Add(a));
+            UiThread.Idle = Sync;
+            Sync();
+        }
+
+        /// <summary>The pages on view, outermost first.</summary>
+        List<Page> Chain()
+        {
+            var chain = new List<Page>();
+            if (app?.MainPage == null) return chain;
+            var modals = app.NavigationProxy.ModalStack;
+            for (var page = modals.Count > 0 ? modals[^1] : app.MainPage; page != null;)
+            {
+                chain.Add(page);
+                if (page is FlyoutPage flyout) chain.Add(flyout.Flyout);
+                page = page switch
+                {
+                    NavigationPage nav => nav.CurrentPage,
+                    FlyoutPage flyout2 => flyout2.Detail,
+                    TabbedPage tabs => tabs.CurrentPage,
+                    _ => null,
+                };
+            }
+            return chain;
+        }
+
+        /// <summary>What a platform does for the pages it shows: enables them and sends Appearing/Disappearing.</summary>
+        void Sync()
+        {
+            var chain = Chain();
+            foreach (var page in chain.Where(p => !p.IsPlatformEnabled)) page.IsPlatformEnabled = true;
+            foreach (var page in shown.Where(p => !chain.Contains(p))) page.SendDisappearing();
+            foreach (var page in chain.Where(p => !shown.Contains(p))) page.SendAppearing();
+            shown = chain.ToHashSet();
+        }
+
+        internal bool SendBackButtonPressed()
+        {
+            var modals = app.NavigationProxy.ModalStack;
+            if (modals.Count == 0) return app.MainPage?.SendBackButtonPressed() == true;
+            if (!modals[^1].SendBackButtonPressed()) app.MainPage.Navigation.PopModalAsync();
+            return true;
+        }
+
+        sealed class Item
+        {
+            public string Line, Name;
+            public Action Tap;
+            public Action<string> Type;
+        }
+
+        /// <summary>The screen as text.</summary>
+        public string Render() => UiThread.Run(() => string.Join("\n", Build().Where(i => i.Line != null).Select(i => i.Line))).Result;
+
+        List<Item> Build()
+        {
+            var items = new List<Item>();
+            var chain = Chain();
+            if (chain.Count == 0) { items.Add(new Item { Line = "(nothing on the screen)" }); return items; }
+            var top = chain[^1];
+            var title = chain.AsEnumerable().Reverse().Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+            items.Add(new Item { Line = $"== {title} ==  [{top.GetType().Name}{(app.NavigationProxy.ModalStack.Count == 0 ? "" : top.GetType().BaseType?.Name == "PopupPage" ? ", popup" : ", modal")}]" });
+            foreach (var page in chain)
+            {
+                if (page is FlyoutPage flyout) Inline(items, "menu", Visit(flyout.Flyout, new List<Item>()));
+                if (page is TabbedPage tabs)
+                    Inline(items, "tabs", tabs.Children.Select(t => new Item { Line = t == tabs.CurrentPage ? "*" + t.Title + "*" : t.Title, Name = t.Title, Tap = () => tabs.CurrentPage = t }).ToList());
+            }
+            Inline(items, "toolbar", chain.SelectMany(p => p.ToolbarItems).Where(t => t.IsEnabled)
+                .Select(t => new Item { Line = "(" + t.Text + ")", Name = t.Text, Tap = ((IMenuItemController)t).Activate }).ToList());
+            Visit(top, items);
+            if (dialogs.Count > 0) Dialog(dialogs[^1], items);
+            return items;
+        }
+
+        static void Inline(List<Item> items, string label, List<Item> inline)
+        {
+            if (inline.Count == 0) return;
+            items.Add(new Item { Line = label + ": " + string.Join(" | ", inline.Where(i => i.Line != null).Select(i => i.Line.Trim().TrimStart('-', ' '))) });
+            foreach (var i in inline) i.Line = null;
+            items.AddRange(inline);
+        }
+
+        /// <summary>A dialog over the page: only its buttons can be tapped.</summary>
+        void Dialog(object dialog, List<Item> items)
+        {
+            foreach (var item in items) { item.Tap = null; item.Type = null; }
+            int first = items.Count;
+            void Button(string text, Action answer)
+            {
+                if (text != null) items.Add(new Item { Name = text, Tap = () => { dialogs.Remove(dialog); answer(); } });
+            }
+            if (dialog is AlertArguments alert)
+            {
+                items.Add(new Item { Line = "+-- " + alert.Title });
+                if (!string.IsNullOrEmpty(alert.Message)) items.Add(new Item { Line = "| " + alert.Message.Replace("\n", "\n| ") });
+                Button(alert.Cancel, () => alert.SetResult(false));
+                Button(alert.Accept, () => alert.SetResult(true));
+            }
+            else if (dialog is ActionSheetArguments sheet)
+            {
+                items.Add(new Item { Line = "+-- " + (sheet.Title ?? "choose") });
+                foreach (var b in (sheet.Buttons ?? Enumerable.Empty<string>()).Append(sheet.Destruction).Append(sheet.Cancel))
+                    Button(b, () => sheet.SetResult(b));
+            }
+            items.Add(new Item { Line = "| " + string.Join(" ", items.Skip(first).Where(i => i.Tap != null).Select(i => "(" + i.Name + ")")) });
+        }
+
+        List<Item> Visit(Element element, List<Item> items, Action inheritedTap = null)
+        {
+            string lastLabel = null;
+            Walk(element, items, inheritedTap, ref lastLabel);
+            return items;
+        }
+
+        void Walk(Element element, List<Item> items, Action tap, ref string lastLabel)
+        {
+            if (element is VisualElement visual && !visual.IsVisible) return;
+            if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer gesture)
+                tap = () => gesture.SendTapped(view);
+            var renderer = element is VisualElement v2 ? Renderer(v2) : null;
+            string name = lastLabel;
+            switch (element)
+            {
+                case Label label:
+                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    if (string.IsNullOrWhiteSpace(text)) return;
+                    items.Add(new Item { Line = "  " + text, Name = text, Tap = tap });
+                    lastLabel = text;
+                    return;
+                case Button button:
+                    items.Add(new Item { Line = $"  ({button.Text}){(button.IsEnabled ? "" : " disabled")}", Name = button.Text, Tap = button.IsEnabled ? ((IButtonController)button).SendClicked : null });
+                    return;
+                case ImageButton imageButton:
+                    var id = imageButton.AutomationId ?? (imageButton.Source as FileImageSource)?.File;
+                    items.Add(new Item { Line = $"  ({id})", Name = id, Tap = ((IButtonController)imageButton).SendClicked });
+                    return;
+                case InputView input:
+                    Field(items, (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder ?? (input as SearchBar)?.Placeholder ?? name, input, renderer);
+                    return;
+                case Switch toggle:
+                    items.Add(new Item { Line = $"  [{name}: {(toggle.IsToggled ? "on" : "off")}]", Name = name, Tap = () => toggle.IsToggled = !toggle.IsToggled, Type = s => toggle.IsToggled = On(s) });
+                    return;
+                case CheckBox check:
+                    items.Add(new Item { Line = $"  [{name}: {(check.IsChecked ? "x" : " ")}]", Name = name, Tap = () => check.IsChecked = !check.IsChecked, Type = s => check.IsChecked = On(s) });
+                    return;
+                case Picker picker:
+                    name = string.IsNullOrEmpty(picker.Title) ? name : picker.Title;
+                    items.Add(new Item { Line = $"  [{name}: {picker.SelectedItem?.ToString() ?? (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")} v {string.Join(" | ", picker.Items)}]", Name = name,
+                        Type = s => picker.SelectedIndex = Index(picker.Items, s) });
+                    return;
+                case DatePicker date:
+                    items.Add(new Item { Line = $"  [{name}: {date.Date:yyyy-MM-dd}]", Name = name, Type = s => date.Date = DateTime.Parse(s, CultureInfo.InvariantCulture) });
+                    return;
+                case TimePicker time:
+                    items.Add(new Item { Line = $"  [{name}: {time.Time:hh\\:mm}]", Name = name, Type = s => time.Time = TimeSpan.Parse(s, CultureInfo.InvariantCulture) });
+                    return;
+                case Stepper stepper:
+                    items.Add(new Item { Line = $"  [{name}: {stepper.Value}]", Name = name, Type = s => stepper.Value = double.Parse(s, CultureInfo.InvariantCulture) });
+                    return;
+                case Slider slider:
+                    items.Add(new Item { Line = $"  [{name}: {slider.Value}]", Name = name, Type = s => slider.Value = double.Parse(s, CultureInfo.InvariantCulture) });
+                    return;
+                case ActivityIndicator busy:
+                    if (busy.IsRunning) items.Add(new Item { Line = "  (busy...)" });
+                    return;
+                case ProgressBar progress:
+                    items.Add(new Item { Line = $"  [progress {progress.Progress:P0}]" });
+                    return;
+                case Xamarin.Forms.ListView list:
+                    Rows(list, items);
+                    return;
+                case ItemsView itemsView:
+                    Rows(itemsView, items);
+                    return;
+                case Image when tap != null:
+                    items.Add(new Item { Line = "  (image)", Name = "image", Tap = tap });
+                    return;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Walk(child, items, tap, ref lastLabel);
+        }
+
+        static bool On(string s) => s.Trim().ToLowerInvariant() is "on" or "true" or "yes" or "x" or "1";
+
+        static int Index(IList<string> options, string s)
+        {
+            int i = options.ToList().FindIndex(o => string.Equals(o, s.Trim(), StringComparison.OrdinalIgnoreCase));
+            return i >= 0 ? i : throw new ArgumentException($"no option \"{s}\" (options: {string.Join(" | ", options)})");
+        }
+
+        /// <summary>A text field; its native control (when the app has a renderer for it) may refuse typing, take
+        /// taps and show an error, as on the phone.</summary>
+        void Field(List<Item> items, string name, InputView input, IVisualElementRenderer renderer)
+        {
+            var native = renderer?.GetType().GetProperty("Control")?.GetValue(renderer) as TextView;
+            var value = input.Text ?? "";
+            bool password = input is Entry { IsPassword: true };
+            items.Add(new Item
+            {
+                Line = $"  [{name}: {(password ? new string('*', value.Length) : value)}]" + (native?.Error is string error ? "  ! " + error : ""),
+                Name = name,
+                Tap = native == null ? null : () => native.PerformClick(),
+                Type = s =>
+                {
+                    if (input.IsReadOnly || native?.Focusable == false) throw new ArgumentException($"\"{name}\" is read-only");
+                    input.Text = s;
+                    if (input is SearchBar search) ((ISearchBarController)search).OnSearchButtonPressed();
+                },
+            });
+        }
+
+        IVisualElementRenderer Renderer(VisualElement element)
+        {
+            if (renderers.TryGetValue(element, out var renderer)) return renderer;
+            var type = Registrar.Registered.GetHandlerTypeForObject(element);
+            if (type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type)) return null;
+            renderer = (IVisualElementRenderer)Activator.CreateInstance(type, activity);
+            renderers.Add(element, renderer);
+            renderer.SetElement(element);
+            return renderer;
+        }
+
+        void Rows(Xamarin.Forms.ListView list, List<Item> items)
+        {
+            if (list.Header is View header) Visit(header, items);
+            var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.IsGroupingEnabled)
+                for (int g = 0; g < templated.Count; g++)
+                {
+                    var group = templated.GetGroup(g);
+                    items.Add(new Item { Line = "  [" + (group.Name ?? CellText(group.HeaderContent, new List<Item>())) + "]" });
+                    for (int i = 0; i < ((IReadOnlyCollection<Cell>)group).Count; i++)
+                        Row(items, ((IReadOnlyList<Cell>)group)[i], list, g, i);
+                }
+            else
+                for (int i = 0; i < ((IReadOnlyCollection<Cell>)templated).Count; i++)
+                    Row(items, ((IReadOnlyList<Cell>)templated)[i], list, -1, i);
+            if (list.IsRefreshing) items.Add(new Item { Line = "  (refreshing...)" });
+            if (list.Footer is View footer) Visit(footer, items);
+        }
+
+        void Row(List<Item> items, Cell cell, Xamarin.Forms.ListView list, int group, int index)
+        {
+            var inner = new List<Item>();
+            var text = CellText(cell, inner);
+            Action tap = () => { if (group < 0) list.NotifyRowTapped(index, cell); else list.NotifyRowTapped(group, index, cell); };
+            items.Add(new Item { Line = "  - " + text, Name = text, Tap = cell.IsEnabled ? tap : null });
+            items.AddRange(inner.Where(i => i.Type != null || i.Tap != null).Select(i => { i.Line = "  " + i.Line; return i; }));
+        }
+
+        string CellText(Cell cell, List<Item> inner)
+        {
+            switch (cell)
+            {
+                case TextCell t: return string.IsNullOrEmpty(t.Detail) ? t.Text : t.Text + " | " + t.Detail;
+                case SwitchCell s:
+                    inner.Add(new Item { Line = $"  [{s.Text}: {(s.On ? "on" : "off")}]", Name = s.Text, Tap = () => s.On = !s.On, Type = v => s.On = On(v) });
+                    return s.Text;
+                case EntryCell e:
+                    inner.Add(new Item { Line = $"  [{e.Label ?? e.Placeholder}: {e.Text}]", Name = e.Label ?? e.Placeholder, Type = v => e.Text = v });
+                    return e.Label;
+                case ViewCell v when v.View != null:
+                    Visit(v.View, inner);
+                    return string.Join(" | ", inner.Where(i => i.Tap == null && i.Type == null && i.Line != null).Select(i => i.Line.Trim()));
+                default: return cell?.ToString() ?? "";
+            }
+        }
+
+        /// <summary>CollectionView and the like: one view per item from the item template.</summary>
+        void Rows(ItemsView view, List<Item> items)
+        {
+            var cache = itemViews.GetOrCreateValue(view);
+            foreach (var item in view.ItemsSource ?? Array.Empty<object>())
+            {
+                var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
+                if (!cache.TryGetValue(item, out var itemView) && template?.CreateContent() is View created)
+                {
+                    created.BindingContext = item;
+                    created.Parent = view;
+                    cache[item] = itemView = created;
+                }
+                var inner = itemView == null ? new List<Item> { new Item { Line = item.ToString() } } : Visit(itemView, new List<Item>());
+                var text = string.Join(" | ", inner.Where(i => i.Line != null && i.Type == null).Select(i => i.Line.Trim()));
+                Action select = view is SelectableItemsView { SelectionMode: not SelectionMode.None } selectable ? () => selectable.SelectedItem = item : null;
+                items.Add(new Item { Line = "  - " + text, Name = text, Tap = inner.FirstOrDefault(i => i.Tap != null)?.Tap ?? select });
+                items.AddRange(inner.Where(i => i.Type != null).Select(i => { i.Line = "  " + i.Line; return i; }));
+            }
+        }
+
+        /// <summary>Runs one command and completes when the app is idle again.</summary>
+        public async Task Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            int space = line.IndexOf(' ');
+            var verb = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
+            var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "tap":
+                    await UiThread.Run(() => Find(rest, "tap", i => i.Tap != null).Tap());
+                    break;
+                case "type":
+                    int eq = rest.IndexOf('=');
+                    if (eq < 0) throw new ArgumentException("type <field> = <text>");
+                    var value = rest.Substring(eq + 1).Trim();
+                    await UiThread.Run(() => Find(rest.Substring(0, eq).Trim(), "type into", i => i.Type != null).Type(value));
+                    break;
+                case "back":
+                    await UiThread.Run(Back);
+                    break;
+                case "wait":
+                    if (double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds))
+                        await Task.Delay(TimeSpan.FromSeconds(seconds));
+                    else if (!await WaitFor(rest, TimeSpan.FromSeconds(30)))
+                        throw new ArgumentException($"\"{rest}\" did not appear within 30 s");
+                    break;
+                case "pause": await UiThread.Run(() => Phone.Background(true)); break;
+                case "resume": await UiThread.Run(() => Phone.Background(false)); break;
+                case "hangup": await UiThread.Run(Phone.HangUp); break;
+                case "screen": break;
+                default: throw new ArgumentException($"unknown command \"{verb}\" (tap, type, back, wait, pause, resume, hangup, screen)");
+            }
+            await UiThread.WhenIdle();
+        }
+
+        void Back()
+        {
+            if (dialogs.Count > 0)
+            {
+                var dialog = dialogs[^1];
+                dialogs.Remove(dialog);
+                if (dialog is AlertArguments alert) alert.SetResult(false);
+                else if (dialog is ActionSheetArguments sheet) sheet.SetResult(sheet.Cancel);
+            }
+            else Phone.CurrentActivity?.OnBackPressed();
+        }
+
+        Item Find(string name, string verb, Func<Item, bool> usable)
+        {
+            var candidates = Build().Where(i => usable(i) && !string.IsNullOrEmpty(i.Name)).ToList();
+            return candidates.FirstOrDefault(i => string.Equals(i.Name.Trim(), name, StringComparison.OrdinalIgnoreCase))
+                ?? candidates.FirstOrDefault(i => i.Name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
+                ?? candidates.FirstOrDefault(i => i.Name.Contains(name, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException($"nothing named \"{name}\" to {verb} (there is: {string.Join(", ", candidates.Select(i => i.Name))})");
+        }
+
+        /// <summary>Waits until the screen shows <paramref name="text"/>; false after the timeout.</summary>
+        public async Task<bool> WaitFor(string text, TimeSpan timeout)
+        {
+            var until = DateTime.UtcNow + timeout;
+            while (!Render().Contains(text, StringComparison.OrdinalIgnoreCase))
+            {
+                if (DateTime.UtcNow > until) return false;
+                await Task.Delay(100);
+            }
+            return true;
+        }
+
+        /// <summary>The console: prints the screen after each change and runs the commands read from input.</summary>
+        public async Task RunConsole(TextReader input, TextWriter output)
+        {
+            string shown = null;
+            int notesShown = 0;
+            var gate = new object();
+            void Print(bool always)
+            {
+                lock (gate)
+                {
+                    for (; notesShown < Phone.Notes.Count; notesShown++) output.WriteLine("(phone) " + Phone.Notes[notesShown]);
+                    var text = Render();
+                    if (always || text != shown) output.WriteLine(text + "\n");
+                    shown = text;
+                    output.Flush();
+                }
+            }
+            await UiThread.WhenIdle();
+            Print(true);
+            bool busy = false;
+            using var watcher = new Timer(_ => { if (!Volatile.Read(ref busy)) Print(false); }, null, 300, 300);
+            string line;
+            while (!Phone.Closed && (line = await input.ReadLineAsync()) != null)
+            {
+                if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) continue;
+                Volatile.Write(ref busy, true);
+                lock (gate) output.WriteLine("> " + line.Trim());
+                try { await Execute(line); }
+                catch (Exception e) { lock (gate) output.WriteLine("?? " + (e is AggregateException a ? a.InnerException : e).Message); }
+                Print(true);
+                Volatile.Write(ref busy, false);
+            }
+        }
+    }
+}
