@@ -7,7 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 
-[assembly: ResolutionGroupName("Xamarin")]
+[assembly: ResolutionGroupName("Ixnovik.Effects")]
 [assembly: ExportEffect(typeof(UnderlineEffect), nameof(UnderlineEffect))]
 namespace Ixnovik.Droid.Effects
 {

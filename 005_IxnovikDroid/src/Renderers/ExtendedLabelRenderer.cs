@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Label = Xamarin.Forms.Label;
 
+[assembly: ExportRenderer(typeof(Ixnovik.Controls.ExtendedLabel), typeof(Ixnovik.Droid.Renderers.ExtendedLabelRenderer))]
 namespace Ixnovik.Droid.Renderers
 {
     public class ExtendedLabelRenderer : LabelRenderer
