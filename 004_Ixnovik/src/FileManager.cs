@@ -25,7 +25,7 @@ namespace Ixnovik
         /// </summary>
         public static async Task<DirectoryInfo> GetFolder(string folderName)
         {
-            return Directory.CreateDirectory(Path.Join(AppFolder, folderName));
+            return Directory.CreateDirectory(Path.Combine(AppFolder, folderName));
         }
         public static async Task<FileStream> GetFile(string filePath)
         {

@@ -424,7 +424,12 @@ namespace PhoneStandIn
             await UiThread.WhenIdle();
             Print(true);
             bool busy = false;
-            using var watcher = new Timer(_ => { if (!Volatile.Read(ref busy)) Print(false); }, null, 300, 300);
+            var tick = new object();
+            using var watcher = new Timer(_ =>
+            {
+                if (Volatile.Read(ref busy) || !Monitor.TryEnter(tick)) return;
+                try { Print(false); } catch (Exception e) { output.WriteLine("?? " + e.Message); } finally { Monitor.Exit(tick); }
+            }, null, 300, 300);
             string line;
             while (!Phone.Closed && (line = await input.ReadLineAsync()) != null)
             {

@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Ixnovik.Validations;
+using Device = Xamarin.Forms.Device;
 
 namespace Ixnovik.Cells
 {

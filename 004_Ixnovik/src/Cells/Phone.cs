@@ -100,7 +100,7 @@ namespace Ixnovik.Cells
                 return;
             }
 
-            var appointment = new Appointment
+            var appointment = new Databases.Models.Appointment
             {
                 Name = string.Empty,
                 CreatedById = AppConfig.User.Id,

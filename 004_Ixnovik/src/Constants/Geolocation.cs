@@ -27,7 +27,8 @@ namespace Ixnovik.Constants
             Invalid = 0,
             Uncertain = 1,
             Far = 2,
-            Near = 3
+            Near = 3,
+            Arriving = 4
         }
     }
 }

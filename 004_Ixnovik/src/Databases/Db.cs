@@ -6,6 +6,7 @@ using SQLite;
 
 using Ixnovik.Helpers;
 using Ixnovik.Databases.Models;
+using CustomForm = Ixnovik.Databases.Models.CustomForm;
 
 using System.Collections.Generic;
 using Ixnovik.Databases.Migrations;

@@ -14,7 +14,6 @@ using SqlKata;
 using SqlKata.Compilers;
 using Xamarin.Forms;
 using System.Linq;
-using Ixnovik.Databases.Models.Abstracts;
 
 namespace Ixnovik.Databases {
     /// <summary>

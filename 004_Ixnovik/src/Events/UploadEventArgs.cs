@@ -1,5 +1,5 @@
 using System;
-using Ixnovik.Constants.HTTP;
+using static Ixnovik.Constants.HTTP;
 
 namespace Ixnovik.Events
 {

@@ -1,5 +1,5 @@
 using Ixnovik.Abstractions.Maps;
-using Ixnovik.Constants.Geolocation;
+using static Ixnovik.Constants.Geolocation;
 using Shiny.Locations;
 using Xamarin.Essentials;
 

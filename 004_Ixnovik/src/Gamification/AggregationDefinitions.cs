@@ -3,6 +3,7 @@ using System;
 using Ixnovik.Databases;
 using Ixnovik.Databases.Models;
 using Ixnovik.Databases.Models.Messages;
+using Ixnovik.Gamification.Aggregations;
 
 namespace Ixnovik.Gamification {
   class AggOpportunityInviteCount : AggregationBase {

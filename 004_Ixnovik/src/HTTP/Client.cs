@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Ixnovik.Constants.HTTP;
+using static Ixnovik.Constants.HTTP;
 using Ixnovik.Events;
 using Sentry;
 

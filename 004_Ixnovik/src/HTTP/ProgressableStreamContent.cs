@@ -6,7 +6,7 @@ using System.Net.Http.Headers;
 using System.Net;
 using System.Resources;
 using System.Threading.Tasks;
-using Ixnovik.Constants.HTTP;
+using static Ixnovik.Constants.HTTP;
 using Ixnovik.Events;
 
 namespace Ixnovik.HTTP

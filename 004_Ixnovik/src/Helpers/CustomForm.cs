@@ -16,6 +16,8 @@ using Sentry;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using CustomFormPage = CustomForms.XamarinForms.CustomForm;
+using KeepAlive = Ixnovik.Services.KeepAlive;
+using Appointment = Ixnovik.Databases.Models.Appointment;
 
 namespace Ixnovik.Helpers
 {
@@ -148,13 +150,13 @@ namespace Ixnovik.Helpers
 
                 // The form data is saved first so its Id exists before it is copied into
                 // FormDataId.
-                await formData.Save(toCloud: true);
+                await formData.Save(true);
 
                 AppointmentFormData.AppointmentId = Appointment.Id;
                 AppointmentFormData.FormDataId = formData.Id;
                 AppointmentFormData.Status = "P";
 
-                await AppointmentFormData.Save(toCloud: true);
+                await AppointmentFormData.Save(true);
                 // Pushes the saved records at once instead of waiting for the next sync cycle.
                 MqttSyncClient.Instance.PublishNow();
             }
@@ -169,12 +171,12 @@ namespace Ixnovik.Helpers
             var formData = AppointmentFormData.FormData;
             formData.Data = contextData;
 
-            await formData.Save(toCloud: true);
+            await formData.Save(true);
 
             AppointmentFormData.Status = "V"; //Reviewed
             AppointmentFormData.ReviewedTime = DateTime.Now;
 
-            await AppointmentFormData.Save(toCloud: true);
+            await AppointmentFormData.Save(true);
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace Ixnovik.Helpers {
         return result;
       }
       using (var db = IxnovikDatabase.GetAsyncConnection()) {
-        return new HashSet<int?>(db.Query<ObjectIdEntry>(checkQuery, queryArgs).Result.Select(e => e.Id));
+        return new HashSet<int?>(db.Query<ObjectIdEntry>(checkQuery, queryArgs).Result.Cast<ObjectIdEntry>().Select(e => e.Id));
       }
     }
 

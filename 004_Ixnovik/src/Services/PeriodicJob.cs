@@ -4,11 +4,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixnovik.Databases;
 using Ixnovik.Databases.Models;
-using Ixnovik.Environment;
 using Ixnovik.Sync;
 using Shiny;
 using Shiny.Jobs;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace Ixnovik.Services
 {

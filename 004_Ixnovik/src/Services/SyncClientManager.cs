@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Ixnovik.Databases.Models;
-using Ixnovik.Environment;
 using Ixnovik.HTTP;
 using Ixnovik.Sync;
 using Newtonsoft.Json.Linq;
@@ -57,7 +56,7 @@ namespace Ixnovik.Services
 
         public void GetSyncClient()
         {
-            Account account = AppConfig.User;
+            Account account = AppConfig.CurrentAccount;
 
             try
             {

@@ -521,13 +521,13 @@ namespace Ixnovik.Sync
             await Db.Save(m);
             // RemoteConfig.Received is checked before each connect, so this request repeats on
             // every connect until settings arrive.
-            await SyncQueueManager.Instance.Enqueue(m, push: true);
+            await SyncQueueManager.Instance.Enqueue(m, true);
         }
 
         private async Task CheckOrphanResyncRequest()
         {
             var orphans = await OrphanObject.GetRetrials();
-            foreach (var o in orphans)
+            foreach (OrphanObject o in orphans)
             {
                 o.RequestResync();
                 o.UpdateLastRequestDate();

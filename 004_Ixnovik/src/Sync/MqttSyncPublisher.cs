@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixnovik.Constants;
+using KeepAlive = Ixnovik.Constants.KeepAlive;
 
 #endregion
 

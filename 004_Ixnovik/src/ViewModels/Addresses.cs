@@ -16,11 +16,11 @@ namespace Ixnovik.ViewModels
     {
         #region Properties
 
-        public Company Company { get; private set; }
+        public Databases.Models.Company Company { get; private set; }
 
         #endregion
 
-        public Addresses(Company company, Events.OnItemSelected onItemSelected = null) : base(onItemSelected)
+        public Addresses(Databases.Models.Company company, Events.OnItemSelected onItemSelected = null) : base(onItemSelected)
         {
             this.Company = company;
             CanAdd = true;

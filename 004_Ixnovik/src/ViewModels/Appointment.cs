@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using Ixnovik.Localization;
 using System.Collections.ObjectModel;
 using Ixnovik.Abstractions.Maps.Markers;
-using Ixnovik.Abstractions.Constants;
 using System.Net;
 using System.ComponentModel;
 using System.IO;
@@ -553,8 +552,8 @@ namespace Ixnovik.ViewModels
         {
             var macros = new Dictionary<string, IMacroCallHandler>();
             
-            var createAppointmentMacroTrigger = new CustomFormMacros.CreateAppointment(Name, Item.PersonId.GetValueOrDefault(), Item.CompanyId.GetValueOrDefault(), Item.Visit.AddressId.GetValueOrDefault(), Item.ContactId.GetValueOrDefault()); 
-            var customFormMacroTrigger = new CustomFormMacros.CreateCustomFormAppointment(Name, Item.PersonId.GetValueOrDefault(), Item.CompanyId.GetValueOrDefault(), Item.Visit.AddressId.GetValueOrDefault(), Item.ContactId.GetValueOrDefault());
+            var createAppointmentMacroTrigger = new Helpers.CustomFormMacros.CreateAppointment(Name, Item.PersonId.GetValueOrDefault(), Item.CompanyId.GetValueOrDefault(), Item.Visit.AddressId.GetValueOrDefault(), Item.ContactId.GetValueOrDefault()); 
+            var customFormMacroTrigger = new Helpers.CustomFormMacros.CreateCustomFormAppointment(Name, Item.PersonId.GetValueOrDefault(), Item.CompanyId.GetValueOrDefault(), Item.Visit.AddressId.GetValueOrDefault(), Item.ContactId.GetValueOrDefault());
             // Dictionary.Add throws if both macros share the same key.
             macros.Add(createAppointmentMacroTrigger.CustomFormKey, createAppointmentMacroTrigger);
             macros.Add(customFormMacroTrigger.CustomFormKey, customFormMacroTrigger);

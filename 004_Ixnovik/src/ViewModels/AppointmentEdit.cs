@@ -9,6 +9,7 @@ using Ixnovik.Events;
 using Ixnovik.Localization;
 using Ixnovik.Services;
 using Ixnovik.Validations.Attributes;
+using Required = Ixnovik.Validations.Attributes.Required;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -110,7 +111,7 @@ namespace Ixnovik.ViewModels {
         }
 
         [Required("Company")]
-        public Company Company {
+        public Databases.Models.Company Company {
             get {
                 return this.Item.Company;
             }
@@ -138,7 +139,7 @@ namespace Ixnovik.ViewModels {
             }
         }
 
-        public Contact Contact {
+        public Databases.Models.Contact Contact {
             get {
                 return this.Item.Contact;
             }
@@ -276,7 +277,7 @@ namespace Ixnovik.ViewModels {
         /// The company is set on the backing item rather than through the Company property, so
         /// PrepareCompanyData does not run and address and contact stay as they were.
         /// </summary>
-        public AppointmentEdit(Databases.Models.Appointment appointment, Company company) : this(appointment) {
+        public AppointmentEdit(Databases.Models.Appointment appointment, Databases.Models.Company company) : this(appointment) {
             this.Item.Company = company;
         }
 
@@ -349,7 +350,7 @@ namespace Ixnovik.ViewModels {
         }
 
         private async Task OnCompanySelected(object sender, ItemSelectedArgs args) {
-            var company = args.ItemSelected as Company;
+            var company = args.ItemSelected as Databases.Models.Company;
             this.Company = company;
             // A form choice may be locked for the new company's tags, so it is cleared whenever
             // the company changes.
@@ -380,7 +381,7 @@ namespace Ixnovik.ViewModels {
         }
 
         private async Task OnContactSelected(object sender, ItemSelectedArgs args) {
-            var contact = args.ItemSelected as Contact;
+            var contact = args.ItemSelected as Databases.Models.Contact;
             this.Contact = contact;
             await PopNavigation();
         }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Xamarin.Forms;
-using static Ixnovik.Constants.Popups;
 
 using Ixnovik.Events;
 using Ixnovik.Services;

@@ -10,7 +10,6 @@ using Ixnovik.Databases.Signals;
 using Ixnovik.Events;
 using Ixnovik.Localization;
 using Xamarin.Forms;
-using XFormsExtensions.Forms;
 
 namespace Ixnovik.ViewModels
 {
@@ -30,14 +29,14 @@ namespace Ixnovik.ViewModels
 
             // Save notifications only flag the list as stale; the reload waits until the page
             // appears again.
-            PostSave.Connect<Company>(this, OnCompanySaved);
+            PostSave.Connect<Databases.Models.Company>(this, OnCompanySaved);
         }
 
         protected override async Task DoItemSelected(object sender, ItemSelectedArgs args)
         {
             await base.DoItemSelected(sender, args);
 
-            var page = new Pages.Company(args.ItemSelected as Company);
+            var page = new Pages.Company(args.ItemSelected as Databases.Models.Company);
             await NavigateTo(page, true);
         }
 
@@ -48,14 +47,14 @@ namespace Ixnovik.ViewModels
             // Users who are not managers see only allowed companies when the account enables
             // company permissions.
             if (AppConfig.CurrentAccount.CompanyPermissionEnabled && !user.IsManager)
-                return Company.GetAllActiveAllowedToUser(user);
+                return Databases.Models.Company.GetAllActiveAllowedToUser(user);
             else
-                return Company.GetAllActive();
+                return Databases.Models.Company.GetAllActive();
         }
 
         protected override void ItemsLoaded(Task<IEnumerable> task)
         {
-            Items = new IndexedList(task.Result.Cast<Company>());
+            Items = new IndexedList(task.Result.Cast<Databases.Models.Company>());
 
             PostExecute();
         }
@@ -69,11 +68,11 @@ namespace Ixnovik.ViewModels
         /// </summary>
         protected override async Task<IEnumerable> SearchItems()
         {
-            var query = (await GetQuery()).Cast<Company>();
+            var query = (await GetQuery()).Cast<Databases.Models.Company>();
             return query.Where(FilterCompanies);
         }
 
-        private bool FilterCompanies(Company company)
+        private bool FilterCompanies(Databases.Models.Company company)
         {
             // A null search term matches nothing; matching ignores case and allows any substring.
             return SearchTerm != null &&
@@ -84,7 +83,7 @@ namespace Ixnovik.ViewModels
         public override void Dispose(bool isDisposing)
         {
             // Disconnects the save signal so a disposed list receives no more notifications.
-            PostSave.Disconnect<Company>(this);
+            PostSave.Disconnect<Databases.Models.Company>(this);
             base.Dispose(isDisposing);
         }
 

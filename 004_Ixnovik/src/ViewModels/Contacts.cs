@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixnovik.Cells;
 using Ixnovik.Collections;
-using Ixnovik.Databases.Filters;
 using Ixnovik.Databases.Models;
 using Ixnovik.Events;
 using Ixnovik.Extensions;

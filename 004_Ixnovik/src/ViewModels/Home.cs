@@ -13,6 +13,7 @@ using Intercom.Forms;
 using Microsoft.AppCenter.Crashes;
 using Sentry;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace Ixnovik.ViewModels
 {

@@ -95,11 +95,11 @@ namespace Ixnovik.ViewModels
 
             if (account.RequirePin)
             {
-                page = new ShowPin(fetchNavPage: false);
+                page = new Pages.ShowPin(fetchNavPage: false);
             }
             else
             {
-                page = new Home();
+                page = new Pages.Home();
             }
 
             ShowPage(page);

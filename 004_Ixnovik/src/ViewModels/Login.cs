@@ -1,9 +1,7 @@
 using Ixnovik.HTTP;
 using Ixnovik.Localization;
-using Ixnovik.Management;
 using Ixnovik.Pages;
 using Ixnovik.Databases.Models;
-using Ixnovik.Views.Popups;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using System.Collections;
 using Ixnovik.Cells;
 using Ixnovik.Collections;
-using Ixnovik.Databases.Filters;
 using Ixnovik.Databases.Models;
 using Ixnovik.Events;
 using Ixnovik.Extensions;

@@ -5,19 +5,16 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Ixnovik.Cells;
 using Ixnovik.Databases;
-using Ixnovik.Databases.Exceptions;
 using Ixnovik.Databases.Models;
 using Ixnovik.Extensions;
 using Ixnovik.Helpers;
 using Ixnovik.Localization;
 using Ixnovik.Pages;
-using Ixnovik.Presentation;
 using Ixnovik.Sync;
 using Ixnovik.Validations.Attributes;
 using Newtonsoft.Json;
 using SQLiteNetExtensionsAsync.Extensions;
 using Xamarin.Forms;
-using Ixnovik.Databases.Filters;
 using Ixnovik.Events;
 
 namespace Ixnovik.ViewModels

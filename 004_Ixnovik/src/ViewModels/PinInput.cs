@@ -1,6 +1,5 @@
 using Ixnovik.Databases.Models;
 using Ixnovik.Pages;
-using Ixnovik.Views.Popups;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using System;
@@ -10,6 +9,7 @@ using System.Windows.Input;
 using Ixnovik.Localization;
 using Xamarin.Forms;
 using Ixnovik.Helpers;
+using Device = Xamarin.Forms.Device;
 
 namespace Ixnovik.ViewModels
 {

@@ -92,7 +92,7 @@ namespace Ixnovik.ViewModels
 
 		async void DoEndAppointment()
 		{
-			await Item.End(saveVisit: true);
+			await Item.End();
 
 			IsAppointmentInProgress = false;
 			// Recomputed after ending so the text switches from running time to the final

@@ -14,6 +14,7 @@ using StriderMqtt;
 using Microsoft.AppCenter.Analytics;
 using Ixnovik.Sync;
 using Segment.Model;
+using Device = Xamarin.Forms.Device;
 
 namespace Ixnovik.ViewModels
 {

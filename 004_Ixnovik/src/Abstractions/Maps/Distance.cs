@@ -1,4 +1,4 @@
-using Ixnovik.Constants.Geolocation;
+using static Ixnovik.Constants.Geolocation;
 
 namespace Ixnovik.Abstractions.Maps
 {

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Ixnovik.Serializers.Converters;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
-using Ixnovik.Databases.Models.Abstracts;
 using Microsoft.AppCenter.Crashes;
 
 namespace Ixnovik.Databases.Models

@@ -53,27 +53,27 @@ namespace Ixnovik.Databases.Models
         [JsonIgnore]
         public Company Company { get; set; }
 
-        [OneToMany(nameof(AddressId))]
+        [OneToMany("AddressId")]
         [JsonIgnore]
         public List<Suggestion> Suggestions { get; set; }
 
-        [OneToMany(nameof(AddressId))]
+        [OneToMany("AddressId")]
         [JsonIgnore]
         public List<Visit> Visits { get; set; }
 
-        [OneToMany(nameof(AddressId))]
+        [OneToMany("AddressId")]
         [JsonIgnore]
         public List<Email> Emails { get; set; }
 
-        [OneToMany(nameof(AddressId))]
+        [OneToMany("AddressId")]
         [JsonIgnore]
         public List<Phone> Phones { get; set; }
 
-        [OneToMany(nameof(AddressId))]
+        [OneToMany("AddressId")]
         [JsonIgnore]
         public List<Location> Locations { get; set; }
 
-        [OneToMany(nameof(AddressId))]
+        [OneToMany("AddressId")]
         [JsonIgnore]
         public List<Contact> Contacts { get; set; }
 

@@ -170,7 +170,7 @@ namespace Ixnovik.Databases.Models
         public Suggestion OriginSuggestion { get; set; }
 
         [JsonIgnore]
-        [Ignore]
+        [SQLite.Ignore]
         public bool IsSuggestionMode => OriginSuggestionId != null;
 
         [JsonProperty("contact")]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Ixnovik.Extensions;
-using Ixnovik.Models;
 using Ixnovik.Serializers.Converters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixnovik.Models;
 using Ixnovik.Serializers.Converters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

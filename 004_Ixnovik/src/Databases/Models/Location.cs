@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Threading.Tasks;
-using Ixnovik.DataProviders;
-using Ixnovik.DataProviders.PushService.Topics;
 using Ixnovik.ViewModels;
 using Newtonsoft.Json;
 using Shiny.Locations;

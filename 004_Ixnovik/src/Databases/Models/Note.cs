@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixnovik.DataProviders;
 using Ixnovik.Extensions;
 using Ixnovik.ViewModels;
 using Newtonsoft.Json;

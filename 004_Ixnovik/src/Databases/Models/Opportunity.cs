@@ -96,15 +96,15 @@ namespace Ixnovik.Databases.Models
 		[JsonIgnore]
 		public Company Company { get; set; }
 
-		[OneToMany(nameof(OpportunityId))]
+		[OneToMany("OpportunityId")]
 		[JsonIgnore]
 		public List<OpportunityInvite> OpportunityInvites { get; set; }
 
-		[OneToMany(nameof(OpportunityId))]
+		[OneToMany("OpportunityId")]
 		[JsonIgnore]
 		public List<Proposal> Proposals { get; set; }
 
-		[OneToMany(nameof(OpportunityId))]
+		[OneToMany("OpportunityId")]
 		[JsonIgnore]
 		public List<Note> Notes { get; set; }
 

@@ -85,7 +85,7 @@ namespace Ixnovik.Databases.Models
             userInOfficeEvent.Latitude = location.Latitude;
             userInOfficeEvent.Longitude = location.Longitude;
             userInOfficeEvent.Address = address;
-            await userInOfficeEvent.Save(save: false, saveRelated: false);
+            await userInOfficeEvent.Save(false, false);
             return userInOfficeEvent;
         }
             

@@ -272,7 +272,7 @@ namespace Ixnovik.Databases.Models
 					ORDER BY V.StartTime DESC
 					LIMIT 1
 				",
-                user.Id, company.Id)).FirstOrDefault();
+                user.Id, company.Id)).Cast<Visit>().FirstOrDefault();
         }
     }
 }

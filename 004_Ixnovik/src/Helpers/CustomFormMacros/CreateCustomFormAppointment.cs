@@ -47,7 +47,7 @@ namespace Ixnovik.Helpers.CustomFormMacros {
     /// </summary>
     public override async Task<Visit> CreateVisit(Account account, Appointment appointment, Scheduling scheduling) {
       var result = await base.CreateVisit(account, appointment, scheduling);
-      result.Form = await CustomForm.GetFormByName(this.VisitCustomFormName);
+      result.Form = await Databases.Models.CustomForm.GetFormByName(this.VisitCustomFormName);
       return result;
     }
   }

@@ -3,7 +3,6 @@ using System;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
-using Ixnovik.Serializers.Dtos;
 using Ixnovik.Databases.Models;
 using Ixnovik.Annotations;
 

@@ -10,7 +10,7 @@ namespace Ixnovik.Serializers.Converters
         /// <summary>
         /// Null or a missing value reads as an empty string, never null.
         /// </summary>
-        public override string ReadJson(JsonReader reader, Type objectType, [AllowNull] string existingValue, bool hasExistingValue, JsonSerializer serializer)
+        public override string ReadJson(JsonReader reader, Type objectType, string existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
             var value = reader?.Value?.ToString();
             return value ?? string.Empty;
@@ -23,7 +23,7 @@ namespace Ixnovik.Serializers.Converters
         /// 
         /// It was created to avoid huge URLs.
         /// </summary>
-        public override void WriteJson(JsonWriter writer, [AllowNull] string value, JsonSerializer serializer)
+        public override void WriteJson(JsonWriter writer, string value, JsonSerializer serializer)
         {
             if (string.IsNullOrEmpty(value))
             {

@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
-using Ixnovik.Serializers.Dtos;
 using Ixnovik.Sync.Models;
 using Ixnovik.Databases.Models;
 using Ixnovik.Helpers;

@@ -19,7 +19,7 @@ namespace Ixnovik.Sync.MessageHandlers
 
         private BlockDeviceHandler() { }
 
-        public void Handle(MqttSyncClient sender, Messages.CommandReceivedMessage message)
+        public void Handle(MqttSyncClient sender, CommandReceivedMessage message)
         {
             App.ResetData(true);
         }

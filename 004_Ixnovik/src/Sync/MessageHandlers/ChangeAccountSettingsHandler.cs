@@ -23,7 +23,7 @@ namespace Ixnovik.Sync.MessageHandlers
         /// The settings object is replayed as a model save, so it is validated and handled like any
         /// received record.
         /// </summary>
-        public void Handle(MqttSyncClient sender, Messages.CommandReceivedMessage message)
+        public void Handle(MqttSyncClient sender, CommandReceivedMessage message)
         {
             // Throws if "settings" is missing or not an object.
             JObject settings = (JObject)message.Data["settings"];

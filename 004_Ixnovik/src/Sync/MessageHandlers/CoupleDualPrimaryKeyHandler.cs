@@ -28,7 +28,7 @@ namespace Ixnovik.Sync.MessageHandlers
         /// <summary>
         /// async void: exceptions are caught here, since callers cannot await or observe them.
         /// </summary>
-        public async void Handle(MqttSyncClient sender, Messages.CommandReceivedMessage message)
+        public async void Handle(MqttSyncClient sender, CommandReceivedMessage message)
         {
             var transaction = SentrySdk.StartTransaction("couple-dpk", "handle");
 

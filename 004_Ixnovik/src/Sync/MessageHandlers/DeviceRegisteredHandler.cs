@@ -23,7 +23,7 @@ namespace Ixnovik.Sync.MessageHandlers
         /// <summary>
         /// async void: errors must be handled here because the caller cannot observe them.
         /// </summary>
-        public async void Handle(MqttSyncClient sender, Messages.CommandReceivedMessage message)
+        public async void Handle(MqttSyncClient sender, CommandReceivedMessage message)
         {
             try
             {

@@ -1,11 +1,9 @@
 using System;
 using Ixnovik.Exceptions;
 using Ixnovik.Helpers;
-using Ixnovik.Logging;
 using Ixnovik.Messages;
 using Ixnovik.Pages;
 using Ixnovik.Localization;
-using Ixnovik.Sync.MessageHandlers.Commands;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;

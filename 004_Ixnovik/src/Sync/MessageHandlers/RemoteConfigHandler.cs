@@ -1,10 +1,8 @@
 using System;
 using Ixnovik.Helpers;
-using Ixnovik.Logging;
 using Ixnovik.Messages;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using Ixnovik.Sync.MessageHandlers.Commands;
 using Microsoft.AppCenter.Analytics;
 
 namespace Ixnovik.Sync.MessageHandlers

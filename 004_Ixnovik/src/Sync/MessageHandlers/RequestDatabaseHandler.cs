@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 using Ixnovik.Databases;
 using Ixnovik.HTTP;
 using Ixnovik.Helpers;
-using Ixnovik.Logging;
 using Ixnovik.Messages;
-using Ixnovik.Sync.MessageHandlers.Commands;
 using Microsoft.AppCenter.Analytics;
 
 namespace Ixnovik.Sync.MessageHandlers

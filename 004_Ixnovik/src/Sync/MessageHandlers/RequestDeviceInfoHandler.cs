@@ -1,6 +1,5 @@
 using System;
 using Ixnovik.Messages;
-using Ixnovik.Sync.MessageHandlers.Commands;
 
 namespace Ixnovik.Sync.MessageHandlers
 {

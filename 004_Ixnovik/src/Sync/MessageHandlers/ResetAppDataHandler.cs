@@ -1,6 +1,5 @@
 using Ixnovik;
 using Ixnovik.Messages;
-using Ixnovik.Sync.MessageHandlers.Commands;
 using Microsoft.AppCenter.Analytics;
 using System;
 

@@ -1,7 +1,6 @@
 using System;
 using Ixnovik.Exceptions;
 using Ixnovik.Messages;
-using Ixnovik.Sync.MessageHandlers.Commands;
 using Microsoft.AppCenter.Analytics;
 
 namespace Ixnovik.Sync.MessageHandlers

@@ -2,9 +2,7 @@ using System;
 using Ixnovik;
 using Ixnovik.Exceptions;
 using Ixnovik.Helpers;
-using Ixnovik.Logging;
 using Ixnovik.Messages;
-using Ixnovik.Sync.MessageHandlers.Commands;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
 

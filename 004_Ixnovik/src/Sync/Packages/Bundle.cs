@@ -9,7 +9,6 @@ namespace Ixnovik.Sync.Packages {
     using Databases;
     using Databases.Models;
     using Events;
-    using Ixnovik.Models;
     using Ixnovik.Serializers;
     using HTTP;
     using Models;

@@ -23,7 +23,7 @@ namespace Ixnovik.Abstractions.Maps.Geofences
             // contain no dots.
             var identifierParts = region.Identifier.Split('.');
             var id = identifierParts.Last();
-            var regionType = System.Type.GetType(string.Join('.', identifierParts.Take(identifierParts.Length - 1)));
+            var regionType = System.Type.GetType(string.Join(".", identifierParts.Take(identifierParts.Length - 1)));
             // The type needs an (object, GeofenceRegion) constructor; a type that does not derive
             // from Base yields null here.
             var geofence = System.Activator.CreateInstance(regionType, id, region) as Base;
