@@ -1,0 +1,75 @@
+using System.Threading.Tasks;
+using Ixnovik.Databases.Models;
+using Ixnovik.Helpers;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Ixnovik.Services
+{
+    /// <summary>
+    /// Sends the device status (battery, memory, queues and, when it can be had, the position) to
+    /// the server as a KeepAliveInfo.
+    /// </summary>
+    public class KeepAlive : Location
+    {
+        private static KeepAlive instance;
+        public static KeepAlive Instance => instance ?? (instance = new KeepAlive());
+
+        private KeepAliveInfo info;
+
+        protected override async Task<bool> DoWork()
+        {
+            info = await CreateInfo();
+            await GetLocation();
+            return true;
+        }
+
+        protected override async Task HandleUnauthorized()
+        {
+            info.LocationEnabled = false;
+            await Send(info);
+        }
+
+        protected override Task OnTimeout() => Send(info);
+
+        protected override async Task ProcessLocation(Xamarin.Essentials.Location position)
+        {
+            info.Latitude = position.Latitude;
+            info.Longitude = position.Longitude;
+            info.Accuracy = position.Accuracy;
+            info.Speed = position.Speed;
+            await Send(info);
+            await Geofence.Instance.CheckRegions(position);
+        }
+
+        private static async Task<KeepAliveInfo> CreateInfo()
+        {
+            var tools = DependencyService.Get<ISystemTools>();
+            var firstOutgoing = await OutgoingQueue.Next();
+            var firstIncoming = await IncomingQueue.Next();
+            return new KeepAliveInfo
+            {
+                User = AppConfig.User,
+                GlobalUserId = AppConfig.GlobalUserId,
+                BatteryLevel = (int)(Battery.ChargeLevel * 100),
+                AvailableMemory = tools?.AvailableMemory ?? 0,
+                TotalMemory = tools?.TotalMemory ?? 0,
+                LowMemoryThreshold = tools?.LowMemoryThreshold ?? 0,
+                IsMemoryLow = tools?.IsMemoryLow ?? false,
+                LocationEnabled = tools?.IsLocationEnabled ?? true,
+                OutgoingQueueCount = OutgoingQueue.Count,
+                FirstOutgoingQueueTransactionUuid = firstOutgoing?.TransactionUuid,
+                FirstOutgoingQueueCreationDate = firstOutgoing?.CreatedAt,
+                IncomingQueueCount = await IncomingQueue.Count(),
+                FirstIncomingQueueId = firstIncoming?.Id,
+                FirstIncomingQueueCreationDate = firstIncoming?.CreatedAt,
+            };
+        }
+
+        private static async Task Send(KeepAliveInfo keepAlive)
+        {
+            await keepAlive.Save();
+            await SegmentHelper.TrackKeepAlive(keepAlive);
+        }
+    }
+}
