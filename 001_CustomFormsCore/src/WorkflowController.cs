@@ -179,23 +179,22 @@ namespace CustomForms.Core
         {
             PageController page = GetPageByName(pageName);
 
-            // A page seen before is reused with its fields; a new page is built and appended to
-            // the stack.
+            // A page seen before is reused with its fields; a new page is built. Either way it is
+            // put right after the previous page, so stack[0..currentIndex] is the path walked.
             if (page == null)
             {
                 var json = GetPageDefinition(pageName);
                 CurrentPage = new PageController(Context, pageName, json);
                 CurrentPage.CreateFields();
-                stack.Add(CurrentPage);
             }
             else
             {
                 CurrentPage = page;
+                stack.Remove(page);
             }
 
-            // currentIndex rises even when an existing page is reused, so it can differ from that
-            // page's place in the stack.
             currentIndex++;
+            stack.Insert(currentIndex, CurrentPage);
             CurrentPage.UpdatePageData();
             PageCreated?.Invoke(CurrentPage, EventArgs.Empty);
         }
@@ -298,7 +297,7 @@ namespace CustomForms.Core
                 }
                 else
                 {
-                    pageIndex = PagesMenu.FindIndex(page => page.PageName.Equals(pageName));
+                    pageIndex = FindPagePosition(pageName);
                 }
                 List<PageController> beforePages = new List<PageController>();
                 string nextPage = CurrentPage.PageName;
@@ -358,6 +357,20 @@ namespace CustomForms.Core
         }
 
         /// <summary>
+        /// Returns the workflow position of the page, or -1 if the workflow does not reach it. The
+        /// menu can't give it, because it leaves out the photo pages after the first.
+        /// </summary>
+        private int FindPagePosition(string pageName)
+        {
+            var position = 0;
+            for (var page = InitialPage; !page.Equals("end"); page = GetNextPage(page), position++)
+            {
+                if (page.Equals(pageName)) return position;
+            }
+            return -1;
+        }
+
+        /// <summary>
         /// Returns the workflow position of the first photo page with no data or with an empty
         /// required answer, or -1 if there is none.
         /// </summary>
@@ -373,12 +386,12 @@ namespace CustomForms.Core
                 {
                     var pageDef = JObject.Parse(GetPageDefinition(nextPage));
                     var fieldsArray = Expression.ParseExpressions(Context, pageDef["required_fields"]);
-                    var fields = fieldsArray.Select(pair => pair.Key).ToList();
+                    var fields = fieldsArray?.Select(pair => pair.Key).ToList() ?? new List<string>();
                     var contextData = Context.Data.SelectToken(nextPage);
 
                     // A non-photo page leaves the result of the last photo page checked, which
                     // starts as true.
-                    validation = contextData != null && fields.All(field => contextData[field].Value<string>() != string.Empty && contextData[field].Value<string>() != null);
+                    validation = contextData != null && fields.All(field => !string.IsNullOrEmpty((string)contextData[field]));
                 }
 
                 if(!validation)

@@ -16,8 +16,8 @@ namespace CustomForms.Core.Expressions
 
             // Null on either side gives false, even when both are null.
             if (one == null || two == null) return false;
-            // Equals is type-sensitive, so a boxed int 1 and a float 1 compare unequal.
-            return one.Equals(two);
+            // Type-sensitive apart from integer sizes, so a boxed int 1 and a float 1 compare unequal.
+            return AreEqual(one, two);
         }
     }
 }

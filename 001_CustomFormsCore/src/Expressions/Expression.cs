@@ -112,6 +112,19 @@ namespace CustomForms.Core.Expressions
         }
 
         /// <summary>
+        /// Equals, except that integers compare by value whatever their size: literals are Int32,
+        /// while numbers read from JSON data are Int64.
+        /// </summary>
+        protected static bool AreEqual(object one, object two)
+        {
+            if ((one is int || one is long) && (two is int || two is long))
+            {
+                return Convert.ToInt64(one) == Convert.ToInt64(two);
+            }
+            return one.Equals(two);
+        }
+
+        /// <summary>
         /// Accepts the list shapes produced by JSON, JsonExtensions and Collect. Anything else,
         /// including null, throws ArgumentException.
         /// </summary>

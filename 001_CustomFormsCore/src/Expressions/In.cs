@@ -31,7 +31,7 @@ namespace CustomForms.Core.Expressions
 
             // Equality uses Equals, which checks type too, so the integer 1 does not match the
             // string "1". A null item in the list would throw here.
-            return Array.Exists(objArr, obj => obj.Equals(val));
+            return Array.Exists(objArr, obj => AreEqual(obj, val));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace CustomForms.Core.Expressions
             if (left == null || right == null)
                 return false;
 
-            return !left.Equals(right);
+            return !AreEqual(left, right);
         }
     }
 }

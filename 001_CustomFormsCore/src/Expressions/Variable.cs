@@ -80,8 +80,7 @@ namespace CustomForms.Core.Expressions
             switch (Type)
             {
                 case VarType.Value:
-                    // This indexes the token this node was built from, not the form data.
-                    var val = NodeContext[key];
+                    var val = FormContext.GetData(key);
                     return val?.ToString();
 
                 case VarType.Field:

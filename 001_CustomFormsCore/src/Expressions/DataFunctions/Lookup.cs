@@ -55,7 +55,7 @@ namespace CustomForms.Core.Expressions.DataFunctions
                     var embeddedElement = (JObject)item;
                     var elementValue = embeddedElement[elementKey].ToObject();
 
-                    if (element != null && element.Equals(elementValue))
+                    if (element != null && AreEqual(element, elementValue))
                     {
                         values.Add(embeddedElement[innerKey].ToObject());
                     }

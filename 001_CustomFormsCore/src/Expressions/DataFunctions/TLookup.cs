@@ -55,9 +55,9 @@ namespace CustomForms.Core.Expressions.DataFunctions
                     var embeddedElement = (JObject)item;
                     var elementValue = embeddedElement[elementKey].ToObject();
 
-                    // A match uses Equals, so types must agree. A null element matches only values
+                    // Types must agree, integer sizes aside. A null element matches only values
                     // that convert to null.
-                    if (element != null && element.Equals(elementValue))
+                    if (element != null && AreEqual(element, elementValue))
                     {
                         var value1 = embeddedElement[innerKey1].ToObject();
                         var value2 = embeddedElement[innerKey2].ToObject();
