@@ -86,6 +86,13 @@ namespace CustomForms.Core.Tests
             Set(workflow, "qty", "3");
             Assert.Equal(4f, Field(workflow, "plus").Value);
             Assert.Equal("small", Field(workflow, "size").Value);
+
+            // the items after a removed one move up, and their fields with them
+            var second = items.Add();
+            second.Fields[0].UpdateValue("1", Actor.Element);
+            second.Fields[1].UpdateValue("4", Actor.Element);
+            items.Remove(item);
+            Assert.Equal(4f, Field(workflow, "items_total").Value);
         }
 
         internal class Macro : IMacroCallHandler

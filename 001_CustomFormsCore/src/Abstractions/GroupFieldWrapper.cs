@@ -80,11 +80,17 @@ namespace CustomForms.Core.Abstractions
         }
 
         /// <summary>
-        /// Lets the position be updated after entries before this one are removed.
+        /// Lets the position be updated after entries before this one are removed. The fields
+        /// follow, so that their paths point at the entry's new place in the data.
         /// </summary>
         internal void SetIndex(int index)
         {
             Index = index;
+            foreach (var field in Fields)
+            {
+                field.Index = index;
+                field.GetPath();
+            }
         }
 
         /// <summary>
