@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Android.App;
@@ -44,6 +45,9 @@ namespace PhoneStandIn
         /// <summary>Starts the app of <paramref name="app"/> as Android does and returns its screen once it is idle.</summary>
         public static async Task<Screen> Start(Assembly app)
         {
+            var logcat = new Logcat(Path.Combine(Folder(".").Path, "logcat.txt"));
+            Console.SetOut(logcat);
+            Console.SetError(logcat);
             UiThread.Start();
             PackageName = ReadPackageName(app) ?? app.GetName().Name.ToLowerInvariant();
             await UiThread.Run(() =>
@@ -242,6 +246,29 @@ namespace PhoneStandIn
             List<BroadcastReceiver> matching;
             lock (receivers) matching = receivers.Where(r => r.filter.Actions.Contains(intent.Action)).Select(r => r.receiver).ToList();
             foreach (var receiver in matching) receiver.OnReceive(Application.Context, intent);
+        }
+    }
+
+    /// <summary>Android's log: what the app writes to standard output and error goes to logcat.txt in the data
+    /// folder. Lines that stand-ins of the device show the user ("[launcher] ...", "Notification: ...") are also
+    /// shown on the screen.</summary>
+    sealed class Logcat : TextWriter
+    {
+        readonly StreamWriter file;
+        readonly StringBuilder line = new StringBuilder();
+        public Logcat(string path) { file = new StreamWriter(path, append: true) { AutoFlush = true }; }
+        public override Encoding Encoding => Encoding.UTF8;
+
+        public override void Write(char value)
+        {
+            lock (line)
+            {
+                if (value != '\n') { line.Append(value); return; }
+                var text = line.ToString().TrimEnd('\r');
+                line.Clear();
+                file.WriteLine(text);
+                if (text.StartsWith("[") || text.StartsWith("Notification:")) Phone.Note(text);
+            }
         }
     }
 }

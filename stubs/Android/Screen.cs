@@ -91,6 +91,7 @@ namespace PhoneStandIn
         sealed class Item
         {
             public string Line, Name;
+            public bool IsText;
             public Action Tap;
             public Action<string> Type;
         }
@@ -122,7 +123,7 @@ namespace PhoneStandIn
         static void Inline(List<Item> items, string label, List<Item> inline)
         {
             if (inline.Count == 0) return;
-            items.Add(new Item { Line = label + ": " + string.Join(" | ", inline.Where(i => i.Line != null).Select(i => i.Line.Trim().TrimStart('-', ' '))) });
+            items.Add(new Item { Line = label + ": " + string.Join(" / ", inline.Where(i => i.Line != null).Select(i => i.Line.Trim().TrimStart('-', ' '))) });
             foreach (var i in inline) i.Line = null;
             items.AddRange(inline);
         }
@@ -169,9 +170,10 @@ namespace PhoneStandIn
             switch (element)
             {
                 case Label label:
-                    var text = label.FormattedText?.ToString() ?? label.Text;
-                    if (string.IsNullOrWhiteSpace(text)) return;
-                    items.Add(new Item { Line = "  " + text, Name = text, Tap = tap });
+                    // Icon-font glyphs (private use area) show nothing here.
+                    var text = new string((label.FormattedText?.ToString() ?? label.Text ?? "").Where(c => c < '\ue000' || c > '\uf8ff').ToArray()).Trim();
+                    if (text.Length == 0) return;
+                    items.Add(new Item { Line = "  " + text.Replace("\n", "\n  "), Name = text, IsText = true, Tap = tap });
                     lastLabel = text;
                     return;
                 case Button button:
@@ -275,7 +277,8 @@ namespace PhoneStandIn
                 for (int g = 0; g < templated.Count; g++)
                 {
                     var group = templated.GetGroup(g);
-                    items.Add(new Item { Line = "  [" + (group.Name ?? CellText(group.HeaderContent, new List<Item>())) + "]" });
+                    var title = group.Name ?? CellText(group.HeaderContent, new List<Item>());
+                    if (!string.IsNullOrEmpty(title)) items.Add(new Item { Line = "  [" + title + "]" });
                     for (int i = 0; i < ((IReadOnlyCollection<Cell>)group).Count; i++)
                         Row(items, ((IReadOnlyList<Cell>)group)[i], list, g, i);
                 }
@@ -290,9 +293,11 @@ namespace PhoneStandIn
         {
             var inner = new List<Item>();
             var text = CellText(cell, inner);
-            Action tap = () => { if (group < 0) list.NotifyRowTapped(index, cell); else list.NotifyRowTapped(group, index, cell); };
-            items.Add(new Item { Line = "  - " + text, Name = text, Tap = cell.IsEnabled ? tap : null });
-            items.AddRange(inner.Where(i => i.Type != null || i.Tap != null).Select(i => { i.Line = "  " + i.Line; return i; }));
+            // A tap on the row reaches a gesture on its content first, as a finger would.
+            Action tap = inner.FirstOrDefault(i => i.IsText && i.Tap != null)?.Tap
+                ?? (() => { if (group < 0) list.NotifyRowTapped(index, cell); else list.NotifyRowTapped(group, index, cell); });
+            if (text.Length > 0 || tap != null) items.Add(new Item { Line = "  - " + text, Name = text, Tap = cell.IsEnabled ? tap : null });
+            Controls(items, inner);
         }
 
         string CellText(Cell cell, List<Item> inner)
@@ -307,11 +312,16 @@ namespace PhoneStandIn
                     inner.Add(new Item { Line = $"  [{e.Label ?? e.Placeholder}: {e.Text}]", Name = e.Label ?? e.Placeholder, Type = v => e.Text = v });
                     return e.Label;
                 case ViewCell v when v.View != null:
-                    Visit(v.View, inner);
-                    return string.Join(" | ", inner.Where(i => i.Tap == null && i.Type == null && i.Line != null).Select(i => i.Line.Trim()));
+                    return Text(Visit(v.View, inner));
                 default: return cell?.ToString() ?? "";
             }
         }
+
+        static string Text(List<Item> inner) => string.Join(" | ", inner.Where(i => i.IsText).Select(i => i.Line.Trim()));
+
+        /// <summary>The buttons and fields inside a row, shown under it.</summary>
+        static void Controls(List<Item> items, List<Item> inner) =>
+            items.AddRange(inner.Where(i => !i.IsText && (i.Tap != null || i.Type != null)).Select(i => { i.Line = "  " + i.Line; return i; }));
 
         /// <summary>CollectionView and the like: one view per item from the item template.</summary>
         void Rows(ItemsView view, List<Item> items)
@@ -326,11 +336,11 @@ namespace PhoneStandIn
                     created.Parent = view;
                     cache[item] = itemView = created;
                 }
-                var inner = itemView == null ? new List<Item> { new Item { Line = item.ToString() } } : Visit(itemView, new List<Item>());
-                var text = string.Join(" | ", inner.Where(i => i.Line != null && i.Type == null).Select(i => i.Line.Trim()));
+                var inner = itemView == null ? new List<Item> { new Item { Line = item.ToString(), IsText = true } } : Visit(itemView, new List<Item>());
+                var text = Text(inner);
                 Action select = view is SelectableItemsView { SelectionMode: not SelectionMode.None } selectable ? () => selectable.SelectedItem = item : null;
-                items.Add(new Item { Line = "  - " + text, Name = text, Tap = inner.FirstOrDefault(i => i.Tap != null)?.Tap ?? select });
-                items.AddRange(inner.Where(i => i.Type != null).Select(i => { i.Line = "  " + i.Line; return i; }));
+                items.Add(new Item { Line = "  - " + text, Name = text, Tap = inner.FirstOrDefault(i => i.IsText && i.Tap != null)?.Tap ?? select });
+                Controls(items, inner);
             }
         }
 
