@@ -43,6 +43,8 @@ namespace PhoneStandIn
         {
             app = application;
             activity = owner;
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet");
             MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (_, a) => dialogs.Add(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (_, a) => dialogs.Add(a));
             UiThread.Idle = Sync;
@@ -99,8 +101,12 @@ namespace PhoneStandIn
         /// <summary>The screen as text.</summary>
         public string Render() => UiThread.Run(() => string.Join("\n", Build().Where(i => i.Line != null).Select(i => i.Line))).Result;
 
+        /// <summary>The native lists on view (from the app's list renderers), for "scroll".</summary>
+        readonly List<(Android.Widget.AbsListView Native, int Rows)> nativeLists = new List<(Android.Widget.AbsListView, int)>();
+
         List<Item> Build()
         {
+            nativeLists.Clear();
             var items = new List<Item>();
             var chain = Chain();
             if (chain.Count == 0) { items.Add(new Item { Line = "(nothing on the screen)" }); return items; }
@@ -216,6 +222,7 @@ namespace PhoneStandIn
                     items.Add(new Item { Line = $"  [progress {progress.Progress:P0}]" });
                     return;
                 case Xamarin.Forms.ListView list:
+                    if (renderer?.GetType().GetProperty("Control")?.GetValue(renderer) is Android.Widget.AbsListView native) nativeLists.Add((native, ((IReadOnlyCollection<Cell>)((ITemplatedItemsView<Cell>)list).TemplatedItems).Count));
                     Rows(list, items);
                     return;
                 case ItemsView itemsView:
@@ -375,10 +382,22 @@ namespace PhoneStandIn
                 case "pause": await UiThread.Run(() => Phone.Background(true)); break;
                 case "resume": await UiThread.Run(() => Phone.Background(false)); break;
                 case "hangup": await UiThread.Run(Phone.HangUp); break;
+                case "scroll": await UiThread.Run(ScrollToEnd); break;
                 case "screen": break;
-                default: throw new ArgumentException($"unknown command \"{verb}\" (tap, type, back, wait, pause, resume, hangup, screen)");
+                default: throw new ArgumentException($"unknown command \"{verb}\" (tap, type, back, wait, pause, resume, hangup, scroll, screen)");
             }
             await UiThread.WhenIdle();
+        }
+
+        /// <summary>The user scrolls the lists on view to their last row, which comes to rest there.</summary>
+        void ScrollToEnd()
+        {
+            Build();
+            foreach (var (list, rows) in nativeLists.Where(l => l.Native.ScrollListener != null))
+            {
+                list.ScrollListener.OnScroll(list, 0, rows, rows);
+                list.ScrollListener.OnScrollStateChanged(list, Android.Widget.ScrollState.Idle);
+            }
         }
 
         void Back()
