@@ -29,7 +29,6 @@ namespace PhoneStandIn
         readonly List<object> dialogs = new List<object>();
         HashSet<Page> shown = new HashSet<Page>();
         readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
-        readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
 
         Screen() { }
 
@@ -193,27 +192,20 @@ namespace PhoneStandIn
                     Field(items, (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder ?? (input as SearchBar)?.Placeholder ?? name, input, renderer);
                     return;
                 case Switch toggle:
-                    items.Add(new Item { Line = $"  [{name}: {(toggle.IsToggled ? "on" : "off")}]", Name = name, Tap = () => toggle.IsToggled = !toggle.IsToggled, Type = s => toggle.IsToggled = On(s) });
+                    Add(toggle.IsToggled ? "on" : "off", v => toggle.IsToggled = On(v), () => toggle.IsToggled = !toggle.IsToggled);
                     return;
                 case CheckBox check:
-                    items.Add(new Item { Line = $"  [{name}: {(check.IsChecked ? "x" : " ")}]", Name = name, Tap = () => check.IsChecked = !check.IsChecked, Type = s => check.IsChecked = On(s) });
+                    Add(check.IsChecked ? "x" : " ", v => check.IsChecked = On(v), () => check.IsChecked = !check.IsChecked);
                     return;
                 case Picker picker:
                     name = string.IsNullOrEmpty(picker.Title) ? name : picker.Title;
-                    items.Add(new Item { Line = $"  [{name}: {picker.SelectedItem?.ToString() ?? (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")} v {string.Join(" | ", picker.Items)}]", Name = name,
-                        Type = s => picker.SelectedIndex = Index(picker.Items, s) });
+                    Add($"{(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")} v {string.Join(" | ", picker.Items)}", v => picker.SelectedIndex = Index(picker.Items, v));
                     return;
                 case DatePicker date:
-                    items.Add(new Item { Line = $"  [{name}: {date.Date:yyyy-MM-dd}]", Name = name, Type = s => date.Date = DateTime.Parse(s, CultureInfo.InvariantCulture) });
+                    Add($"{date.Date:yyyy-MM-dd}", v => date.Date = DateTime.Parse(v, CultureInfo.InvariantCulture));
                     return;
                 case TimePicker time:
-                    items.Add(new Item { Line = $"  [{name}: {time.Time:hh\\:mm}]", Name = name, Type = s => time.Time = TimeSpan.Parse(s, CultureInfo.InvariantCulture) });
-                    return;
-                case Stepper stepper:
-                    items.Add(new Item { Line = $"  [{name}: {stepper.Value}]", Name = name, Type = s => stepper.Value = double.Parse(s, CultureInfo.InvariantCulture) });
-                    return;
-                case Slider slider:
-                    items.Add(new Item { Line = $"  [{name}: {slider.Value}]", Name = name, Type = s => slider.Value = double.Parse(s, CultureInfo.InvariantCulture) });
+                    Add($"{time.Time:hh\\:mm}", v => time.Time = TimeSpan.Parse(v, CultureInfo.InvariantCulture));
                     return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning) items.Add(new Item { Line = "  (busy...)" });
@@ -225,15 +217,15 @@ namespace PhoneStandIn
                     if (renderer?.GetType().GetProperty("Control")?.GetValue(renderer) is Android.Widget.AbsListView native) nativeLists.Add((native, ((IReadOnlyCollection<Cell>)((ITemplatedItemsView<Cell>)list).TemplatedItems).Count));
                     Rows(list, items);
                     return;
-                case ItemsView itemsView:
-                    Rows(itemsView, items);
-                    return;
                 case Image when tap != null:
                     items.Add(new Item { Line = "  (image)", Name = "image", Tap = tap });
                     return;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(child, items, tap, ref lastLabel);
+
+            void Add(string value, Action<string> type, Action toggle = null) =>
+                items.Add(new Item { Line = $"  [{name}: {value}]", Name = name, Type = type, Tap = toggle });
         }
 
         static bool On(string s) => s.Trim().ToLowerInvariant() is "on" or "true" or "yes" or "x" or "1";
@@ -329,27 +321,6 @@ namespace PhoneStandIn
         /// <summary>The buttons and fields inside a row, shown under it.</summary>
         static void Controls(List<Item> items, List<Item> inner) =>
             items.AddRange(inner.Where(i => !i.IsText && (i.Tap != null || i.Type != null)).Select(i => { i.Line = "  " + i.Line; return i; }));
-
-        /// <summary>CollectionView and the like: one view per item from the item template.</summary>
-        void Rows(ItemsView view, List<Item> items)
-        {
-            var cache = itemViews.GetOrCreateValue(view);
-            foreach (var item in view.ItemsSource ?? Array.Empty<object>())
-            {
-                var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
-                if (!cache.TryGetValue(item, out var itemView) && template?.CreateContent() is View created)
-                {
-                    created.BindingContext = item;
-                    created.Parent = view;
-                    cache[item] = itemView = created;
-                }
-                var inner = itemView == null ? new List<Item> { new Item { Line = item.ToString(), IsText = true } } : Visit(itemView, new List<Item>());
-                var text = Text(inner);
-                Action select = view is SelectableItemsView { SelectionMode: not SelectionMode.None } selectable ? () => selectable.SelectedItem = item : null;
-                items.Add(new Item { Line = "  - " + text, Name = text, Tap = inner.FirstOrDefault(i => i.IsText && i.Tap != null)?.Tap ?? select });
-                Controls(items, inner);
-            }
-        }
 
         /// <summary>Runs one command and completes when the app is idle again.</summary>
         public async Task Execute(string line)
