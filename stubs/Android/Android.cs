@@ -27,13 +27,11 @@ namespace Android.App
     public sealed class ApplicationAttribute : Attribute
     {
         public bool Debuggable { get; set; }
-        public string Label { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
-        public string Label { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
@@ -63,8 +61,6 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
-        internal Result ResultCode = Result.Canceled;
-        internal Intent ResultData;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -79,7 +75,6 @@ namespace Android.App
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivity(this, intent, requestCode);
-        public void SetResult(Result resultCode, Intent data = null) { ResultCode = resultCode; ResultData = data; }
         public virtual void Finish() => Phone.Finish(this);
 
         internal void Lifecycle(string step, Bundle bundle = null)
@@ -143,22 +138,18 @@ namespace Android.Content
         public string PackageName => Phone.PackageName;
         public PackageManager PackageManager { get; } = new PackageManager();
         public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
-        public Java.IO.File FilesDir => Phone.Folder("files");
-        public Java.IO.File CacheDir => Phone.Folder("cache");
         public Java.IO.File ExternalCacheDir => Phone.Folder("external-cache");
 
         public Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name);
         public virtual void StartActivity(Intent intent) => Phone.StartActivity(this, intent, -1);
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Phone.RegisterReceiver(receiver, filter); return null; }
         public void UnregisterReceiver(BroadcastReceiver receiver) => Phone.UnregisterReceiver(receiver);
-        public void SendBroadcast(Intent intent) => Phone.SendBroadcast(intent);
     }
 
     public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionCall = "android.intent.action.CALL";
         public const string ActionNewOutgoingCall = "android.intent.action.NEW_OUTGOING_CALL";
-        public const string ActionView = "android.intent.action.VIEW";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
@@ -176,7 +167,6 @@ namespace Android.Content
         Intent Put(string name, object value) { (Extras ??= new Bundle()).Put(name, value); return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
         public string GetStringExtra(string name) => Extras?.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => Extras?.Get(name) is int i ? i : defaultValue;
@@ -214,7 +204,7 @@ namespace Android.Content.PM
     public enum Permission { Denied = -1, Granted = 0 }
 
     [Flags]
-    public enum ConfigChanges { Orientation = 0x80, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, SmallestScreenSize = 0x800 }
+    public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
 
     public class PackageManager : Java.Lang.Object { }
 }
@@ -243,7 +233,7 @@ namespace Android.OS
 {
     public interface IParcelable : IJavaObject { }
 
-    public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+    public enum BuildVersionCodes { M = 23, N = 24, Tiramisu = 33 }
 
     public static class Build
     {
@@ -255,7 +245,6 @@ namespace Android.OS
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         internal void Put(string key, object value) => values[key] = value;
         internal object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
-        public void PutString(string key, string value) => Put(key, value);
         public string GetString(string key) => Get(key) as string;
     }
 
@@ -302,7 +291,6 @@ namespace Android.Telephony
     {
         public const string ActionPhoneStateChanged = "android.intent.action.PHONE_STATE";
         public const string ExtraState = "state";
-        public const string ExtraIncomingNumber = "incoming_number";
         public static readonly string ExtraStateRinging = "RINGING";
         public static readonly string ExtraStateOffhook = "OFFHOOK";
         public static readonly string ExtraStateIdle = "IDLE";

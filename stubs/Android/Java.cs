@@ -22,10 +22,8 @@ namespace Java.IO
     public class File : Java.Lang.Object
     {
         public File(string path) { Path = path; }
-        public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public long Length() => System.IO.File.Exists(Path) ? new System.IO.FileInfo(Path).Length : 0;
         public bool Mkdirs() { System.IO.Directory.CreateDirectory(Path); return true; }
@@ -69,8 +67,6 @@ namespace Java.Util
             }
         }
 
-        public string Language => language;
-        public string Country => country;
         public override string ToString() => country.Length == 0 ? language : language + "_" + country;
     }
 }

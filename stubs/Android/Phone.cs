@@ -21,7 +21,7 @@ namespace PhoneStandIn
 {
     public static class Phone
     {
-        static readonly List<(Activity activity, Activity caller, int requestCode)> stack = new List<(Activity, Activity, int)>();
+        static readonly List<Activity> stack = new List<Activity>();
         static readonly List<(BroadcastReceiver receiver, IntentFilter filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
         static readonly List<Intent> startedIntents = new List<Intent>();
         static readonly List<string> notes = new List<string>();
@@ -31,8 +31,8 @@ namespace PhoneStandIn
         /// <summary>The app's data folder: IXNOVIK_DATA_DIR, else $HOME/.ixnovik (as the Xamarin.Essentials stand-in).</summary>
         public static string DataDir => Environment.GetEnvironmentVariable("IXNOVIK_DATA_DIR") is string dir && dir.Length > 0
             ? dir : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".ixnovik");
-        public static Activity CurrentActivity => stack.Count == 0 ? null : stack[^1].activity;
-        public static IReadOnlyList<Activity> Activities => stack.Select(s => s.activity).ToList();
+        public static Activity CurrentActivity => stack.Count == 0 ? null : stack[^1];
+        public static IReadOnlyList<Activity> Activities => stack.ToList();
         /// <summary>Every intent the app started, in order.</summary>
         public static IReadOnlyList<Intent> StartedIntents => startedIntents;
         /// <summary>What the phone showed besides the app (system screens, calls); the screen prints new ones.</summary>
@@ -106,7 +106,7 @@ namespace PhoneStandIn
             lock (startedIntents) startedIntents.Add(intent);
             var caller = from as Activity;
             if (intent.Component != null)
-                UiThread.Post(() => Launch(intent, caller, requestCode));
+                UiThread.Post(() => Launch(intent));
             else if (intent.Action == MediaStore.ActionImageCapture)
                 UiThread.Post(() => TakePicture(intent, caller, requestCode));
             else if (intent.Action == Intent.ActionCall)
@@ -115,7 +115,7 @@ namespace PhoneStandIn
                 Note("opened " + intent);
         }
 
-        static void Launch(Intent intent, Activity caller, int requestCode)
+        static void Launch(Intent intent)
         {
             var top = CurrentActivity;
             var attribute = intent.Component.GetCustomAttribute<ActivityAttribute>();
@@ -124,7 +124,7 @@ namespace PhoneStandIn
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
             top?.Lifecycle("pause");
-            stack.Add((activity, caller, requestCode));
+            stack.Add(activity);
             activity.Lifecycle("create");
             activity.Lifecycle("start");
             activity.Lifecycle("resume");
@@ -141,9 +141,8 @@ namespace PhoneStandIn
             activity.IsFinishing = true;
             UiThread.Post(() =>
             {
-                int index = stack.FindIndex(s => s.activity == activity);
+                int index = stack.IndexOf(activity);
                 if (index < 0) return;
-                var (_, caller, requestCode) = stack[index];
                 bool wasTop = index == stack.Count - 1;
                 if (wasTop) activity.Lifecycle("pause");
                 stack.RemoveAt(index);
@@ -153,8 +152,6 @@ namespace PhoneStandIn
                     top.Lifecycle("restart");
                     top.Lifecycle("start");
                 }
-                if (caller != null && requestCode >= 0)
-                    caller.DeliverResult(requestCode, activity.ResultCode, activity.ResultData);
                 if (wasTop) top?.Lifecycle("resume");
                 activity.Lifecycle("stop");
                 activity.Lifecycle("destroy");
@@ -164,7 +161,7 @@ namespace PhoneStandIn
 
         static void Remove(Activity activity)
         {
-            stack.RemoveAll(s => s.activity == activity);
+            stack.Remove(activity);
             activity.IsFinishing = true;
             activity.Lifecycle("stop");
             activity.Lifecycle("destroy");
@@ -238,8 +235,6 @@ namespace PhoneStandIn
                 if (receivers.RemoveAll(r => r.receiver == receiver) == 0)
                     throw new ArgumentException("Receiver not registered: " + receiver);
         }
-
-        internal static void SendBroadcast(Intent intent) => UiThread.Post(() => Broadcast(intent));
 
         static void Broadcast(Intent intent)
         {

@@ -125,15 +125,13 @@ namespace Android.Widget
         public float Rating
         {
             get => rating;
-            set { if (rating == value) return; rating = value; RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, value, false)); }
+            set { if (rating == value) return; rating = value; RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(value)); }
         }
 
         public class RatingBarChangeEventArgs : EventArgs
         {
-            public RatingBarChangeEventArgs(RatingBar ratingBar, float rating, bool fromUser) { RatingBar = ratingBar; Rating = rating; FromUser = fromUser; }
-            public RatingBar RatingBar { get; }
+            public RatingBarChangeEventArgs(float rating) { Rating = rating; }
             public float Rating { get; }
-            public bool FromUser { get; }
         }
     }
 }
