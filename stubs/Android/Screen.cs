@@ -1,9 +1,8 @@
 // The phone's screen, as text: it shows the page on top (title, labels, fields, buttons, list rows, menu, toolbar,
 // tabs, alerts and action sheets) and takes commands (README "The app on the phone stand-in"):
-//   tap <text> | type <field> = <text> | back | wait <seconds or text> | pause | resume | hangup | screen
+//   tap <text> | type <field> = <text> | back | wait <seconds or text> | pause | resume | hangup | scroll | screen
 // Tests drive it in-process through Render() and Execute(line); the launcher through RunConsole.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
