@@ -8,6 +8,7 @@ using Ixnovik.Serializers.Resolvers;
 using Ixnovik.Services;
 using Ixnovik.Sync;
 using Newtonsoft.Json;
+using SQLite;
 using Xamarin.Forms;
 
 namespace Ixnovik
@@ -89,6 +90,11 @@ namespace Ixnovik
                 await PeriodicJob.CancelJob();
                 GamificationLoader.Instance.Unload();
                 AppConfig.Clear();
+                // The shared connection would keep writing to the deleted file (read-only to SQLite),
+                // so it is closed once the file is gone, and a new database is made as on a first start.
+                await Db.DeleteFile();
+                SQLiteAsyncConnection.ResetPool();
+                await Db.Migrate();
                 Current.MainPage = new Login();
             });
         }
