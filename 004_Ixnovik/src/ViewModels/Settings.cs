@@ -81,6 +81,7 @@ namespace Ixnovik.ViewModels
             Reconnect = new Command(DoReconnect);
             ReloadData = new Command(DoReloadData);
             SendDiagnostics = new Command(DoSendDiagnostics);
+            SignOut = new Command(DoSignOut);
 
             // Placeholder status with a dash until the first status change arrives.
             ConnectionStatus = string.Format("{0}\n{1}", AppResources.ConnectionServer, "—");
