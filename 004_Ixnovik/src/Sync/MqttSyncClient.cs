@@ -288,7 +288,8 @@ namespace Ixnovik.Sync
 
                     conn.Disconnect();
                 }
-                catch (Exception e)
+                // A refused connect goes on to Run, which resets the data when the login is refused.
+                catch (Exception e) when (!(e is MqttConnectException))
                 {
                     Status = MqttSyncStatus.Disconnected;
                     Console.WriteLine("MqttSyncClient.RunMqttConnection [debug] error");

@@ -77,9 +77,11 @@ namespace Ixnovik.ViewModels
         {
             // Validation and the login flow run on the main thread because they set bound
             // properties and show alerts; PostExecuteAuth clears IsAuthenticating afterwards.
+            // The tasks start at once, so the login call waits for the validation's answer.
+            var preExecute = MainThread.InvokeOnMainThreadAsync(PreExecuteAuth);
             var task = new AsyncTask(
-                MainThread.InvokeOnMainThreadAsync(PreExecuteAuth),
-                MainThread.InvokeOnMainThreadAsync(Auth),
+                preExecute,
+                MainThread.InvokeOnMainThreadAsync(async () => await preExecute && await Auth()),
                 PostExecuteAuth
             );
             task.OnError += HandleError;
