@@ -113,7 +113,7 @@ namespace PhoneStandIn
             items.Add(new Item { Line = $"== {title} ==  [{top.GetType().Name}{(app.NavigationProxy.ModalStack.Count == 0 ? "" : top.GetType().BaseType?.Name == "PopupPage" ? ", popup" : ", modal")}]" });
             foreach (var page in chain)
             {
-                if (page is FlyoutPage flyout) Inline(items, "menu", Visit(flyout.Flyout, new List<Item>()));
+                if (page is FlyoutPage flyout) Inline(items, "menu", Visit(flyout.Flyout, new List<Item>()).Select(i => Opening(flyout, i)).ToList());
                 if (page is TabbedPage tabs)
                     Inline(items, "tabs", tabs.Children.Select(t => new Item { Line = t == tabs.CurrentPage ? "*" + t.Title + "*" : t.Title, Name = t.Title, Tap = () => tabs.CurrentPage = t }).ToList());
             }
@@ -122,6 +122,14 @@ namespace PhoneStandIn
             Visit(top, items);
             if (dialogs.Count > 0) Dialog(dialogs[^1], items);
             return items;
+        }
+
+        /// <summary>A menu item is tapped with the flyout open: the user opens it first (the app reads its badges then).</summary>
+        static Item Opening(FlyoutPage flyout, Item item)
+        {
+            var tap = item.Tap;
+            if (tap != null) item.Tap = () => { flyout.IsPresented = true; tap(); };
+            return item;
         }
 
         static void Inline(List<Item> items, string label, List<Item> inline)
