@@ -28,6 +28,7 @@ namespace Ixnovik.ViewModels
 
         protected override async void DoAdd()
         {
+            await NavigateTo(new Pages.AddressAdd(new Address { Company = Company }));
         }
 
         protected override async Task<IEnumerable> GetQuery()

@@ -61,6 +61,9 @@ namespace Ixnovik.ViewModels
 
         protected override async void DoAdd()
         {
+            var page = new Pages.CompanyForm(new Databases.Models.Company(), CanCaptureNewCompany);
+            page.BindingContext.OnCompanyCaptured += OnCompanyCaptured;
+            await NavigateTo(page);
         }
 
         /// <summary>

@@ -47,6 +47,7 @@ namespace Ixnovik.ViewModels
 
         protected async override void DoAdd()
         {
+            await NavigateTo(new Pages.ContactForm(Company));
         }
     }
 }
