@@ -108,6 +108,9 @@ namespace Xamarin.Essentials
     public static class Geocoding
     {
         private const double RadiusKm = 1;
+        // places.json has the members' own names, whatever JsonConvert.DefaultSettings the app sets.
+        private static readonly JsonSerializerSettings PlacesJson =
+            new JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver() };
 
         /// <summary>
         /// The places of places.json within 1 km, nearest first; with none there, a placemark that holds only the
@@ -120,7 +123,7 @@ namespace Xamarin.Essentials
 
             var file = DataFolder.File("places.json");
             var places = File.Exists(file)
-                ? JsonConvert.DeserializeObject<List<Placemark>>(File.ReadAllText(file))
+                ? JsonConvert.DeserializeObject<List<Placemark>>(File.ReadAllText(file), PlacesJson)
                 : new List<Placemark>();
             var near = places.Where(p => p.Location != null)
                              .Select(p => new { Place = p, Km = location.CalculateDistance(p.Location, DistanceUnits.Kilometers) })
