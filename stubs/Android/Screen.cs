@@ -1,4 +1,4 @@
-// The phone's screen, as text: it shows the page on top (title, labels, fields, buttons, list rows, menu, toolbar,
+// The phone's screen, as text: it shows the page on top (title, labels, fields, buttons, list rows, map pins, menu, toolbar,
 // tabs, alerts and action sheets) and takes commands (README "The app on the phone stand-in"):
 //   tap <text> | type <field> = <text> | back | wait <seconds or text> | pause | resume | hangup | scroll | screen
 // Tests drive it in-process through Render() and Execute(line); the launcher through RunConsole.
@@ -223,6 +223,10 @@ namespace PhoneStandIn
                 case Xamarin.Forms.ListView list:
                     if (renderer?.GetType().GetProperty("Control")?.GetValue(renderer) is Android.Widget.AbsListView native) nativeLists.Add((native, ((IReadOnlyCollection<Cell>)((ITemplatedItemsView<Cell>)list).TemplatedItems).Count));
                     Rows(list, items);
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    foreach (var pin in map.Pins)
+                        items.Add(new Item { Line = $"  (pin {pin.Label} at {pin.Position.Latitude:0.####}, {pin.Position.Longitude:0.####})", Name = pin.Label, Tap = pin.SendMarkerClick });
                     return;
                 case Image when tap != null:
                     items.Add(new Item { Line = "  (image)", Name = "image", Tap = tap });

@@ -7,7 +7,8 @@ using Ixnovik.Events;
 namespace Ixnovik.ViewModels
 {
     /// <summary>
-    /// The user's visit reports that were refused; choosing one opens its appointment.
+    /// The user's visit reports that were refused; choosing one opens its report again, with its
+    /// answers, for correction, and sending it marks it reviewed.
     /// </summary>
     public class Refused : BaseList
     {
@@ -29,10 +30,27 @@ namespace Ixnovik.ViewModels
 
         protected override async Task DoItemSelected(object sender, ItemSelectedArgs args)
         {
-            if (args.ItemSelected is Cells.Refused cell)
+            if (!(args.ItemSelected is Cells.Refused cell))
             {
-                await NavigateTo(new Pages.Appointment(cell.Item.Appointment));
+                return;
             }
+
+            var helper = new Helpers.CustomForm(cell.Item.Appointment)
+            {
+                AppointmentFormData = cell.Item,
+                Context = cell.Item.FormData?.Data
+            };
+            if (!await helper.ShowCustomForm())
+            {
+                return;
+            }
+
+            helper.CurrentForm.OnReportSubmission += async (s, e) =>
+            {
+                await helper.UpdateContextData(helper.CurrentForm.GetResultData());
+                await NavigateBackFromCustomForm(new Pages.Refused());
+            };
+            NavigateToCustomForm(helper);
         }
     }
 }
