@@ -428,6 +428,7 @@ namespace Ixnovik.Sync
         {
             KeepRunning = false;
             KeepConnected = false;
+            CurrentUserInfo = null;
             if (CurrentConnection != null)
             {
                 CurrentConnection.InterruptLoop();

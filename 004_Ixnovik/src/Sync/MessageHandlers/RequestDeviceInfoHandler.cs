@@ -13,9 +13,8 @@ namespace Ixnovik.Sync.MessageHandlers
 
         public void Handle(MqttSyncClient sender, CommandReceivedMessage message)
         {
-            // This only clears the flag. Sending the info again is left to code that reads
-            // AppConfig.DeviceInfoUpdated.
-            AppConfig.DeviceInfoUpdated = false;
+            // Only sets the flag: the sync client sends the device info again on its next connect.
+            AppConfig.DeviceInfoUpdated = true;
         }
     }
 }

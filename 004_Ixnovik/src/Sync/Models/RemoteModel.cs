@@ -17,11 +17,6 @@ namespace Ixnovik.Sync.Models
     public class RemoteModel<T> : IRemoteModel
     {
         public Type localModel;
-        /// <summary>
-        /// Lazy so the topic is read from SyncTopics on first publish, not when the model is
-        /// constructed.
-        /// </summary>
-        private Lazy<string> UpstreamClientTopic = new Lazy<string>(() => { return SyncTopics.UpstreamClient; });
         internal RemoteModel() : this(typeof(T).Name.ToLower())
         {
 
@@ -67,7 +62,7 @@ namespace Ixnovik.Sync.Models
         public virtual string GetPublishTopic(IDbModel entry)
         {
             var direction = PublishDirection;
-            return UpstreamClientTopic.Value;
+            return SyncTopics.UpstreamClient;
         }
 
         public virtual bool PropertySerializationRequired(string propertyName)
