@@ -91,7 +91,7 @@ namespace PhoneStandIn
         sealed class Item
         {
             public string Line, Name;
-            public bool IsText;
+            public bool IsText, InMenu;
             public Action Tap;
             public Action<string> Type;
         }
@@ -136,7 +136,7 @@ namespace PhoneStandIn
         {
             if (inline.Count == 0) return;
             items.Add(new Item { Line = label + ": " + string.Join(" / ", inline.Where(i => i.Line != null).Select(i => i.Line.Trim().TrimStart('-', ' '))) });
-            foreach (var i in inline) i.Line = null;
+            foreach (var i in inline) { i.Line = null; i.InMenu = label == "menu"; }
             items.AddRange(inline);
         }
 
@@ -396,7 +396,8 @@ namespace PhoneStandIn
 
         Item Find(string name, string verb, Func<Item, bool> usable)
         {
-            var candidates = Build().Where(i => usable(i) && !string.IsNullOrEmpty(i.Name)).ToList();
+            // The page's own items come before the menu's (on a phone the menu is hidden until it is opened).
+            var candidates = Build().Where(i => usable(i) && !string.IsNullOrEmpty(i.Name)).OrderBy(i => i.InMenu).ToList();
             return candidates.FirstOrDefault(i => string.Equals(i.Name.Trim(), name, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(i => i.Name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(i => i.Name.Contains(name, StringComparison.OrdinalIgnoreCase))
