@@ -84,15 +84,18 @@ namespace Ixnovik.Sync
                 {
                     foreach (var e in publishes)
                     {
+                        if (e.Message == null || e.Message.Length == 0) continue;
 
                         var message = Encoding.Default.GetString(e.Message);
+                        var m = JObject.Parse(message);
 
                         c.Insert(new IncomingQueue
                         {
                             DupFlag = e.DupFlag,
                             Topic = e.Topic,
                             Message = message,
-                            Priority = MessagePrioritizer.Prioritize(e, message)
+                            Priority = MessagePrioritizer.Prioritize(e, message),
+                            TransactionUuid = (string)m["message_type"] == "MODEL_SAVE" ? (string)m["transaction_uuid"] : null
                         });
                     }
                 });

@@ -26,7 +26,7 @@ namespace Ixnovik.Sync
 			    return 1; // max priority
 		    }
 
-		    if (publish.Topic.Contains("/control/user/") || publish.Topic.Contains("/control/device/"))
+		    if (publish.Topic.Contains("/control/user/") || publish.Topic.Contains("/control/devices/"))
 		    {
 			    // Control messages carrying a common model get the same top priority. The match
 			    // needs this exact spacing after the colon.
