@@ -29,7 +29,7 @@ public static class Commands
                 payload["title"] = "New version";
                 payload["message"] = "A new version of the app is available.";
                 payload["url_ios"] = "";
-                payload["package_name"] = "";
+                payload["package_name"] = "com.ixnovik.app"; // the Android app's package (its manifest)
                 break;
             case "CHANGE_SETTINGS":
                 payload["settings"] = store.RemoteSettings(account, given);

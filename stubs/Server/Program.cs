@@ -14,6 +14,8 @@ var words = args.Where(a => !a.StartsWith("--")).ToArray();
 var builder = WebApplication.CreateBuilder(args.Where(a => a.StartsWith("--")).ToArray());
 var config = builder.Configuration;
 int adminPort = config.GetValue("AdminPort", 8180);
+// The server's clock ahead (or behind) by this many minutes, to try the app's clock check; admin POST /admin/clock/{minutes} changes it.
+double clockOffset = config.GetValue("ClockOffsetMinutes", 0.0);
 
 if (words.FirstOrDefault() == "send")
 {
@@ -128,7 +130,7 @@ app.MapGet("/mobile/sync/status/", async (HttpRequest request) =>
 // An offset form (+00:00): the app reads it into local time.
 app.MapGet("/mobile/server_time/", (HttpRequest request) => HeaderUser(request) == null
     ? Results.Json(new { detail = "Invalid credentials." }, statusCode: 401)
-    : Json(new JsonObject { ["utc_time"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'+00:00'") }));
+    : Json(new JsonObject { ["utc_time"] = DateTime.UtcNow.AddMinutes(clockOffset).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'+00:00'") }));
 
 app.MapPost("/mobile/receive_database/", async (HttpRequest request) =>
 {
@@ -184,6 +186,13 @@ app.MapPost("/admin/send/{command}/{who}", async (string command, string who, Ht
     if (user == null) return Results.NotFound($"No user {who}.");
     var sent = await Commands.Send(store, broker, command.ToUpperInvariant(), user, await Body(request));
     return sent == null ? Results.BadRequest($"Unknown command {command}. Known: {string.Join(", ", Commands.Names)}") : Json(sent);
+});
+
+app.MapPost("/admin/clock/{minutes:double}", (double minutes, HttpRequest request) =>
+{
+    if (request.HttpContext.Connection.LocalPort != adminPort) return Results.NotFound();
+    clockOffset = minutes;
+    return Results.Ok();
 });
 
 Console.WriteLine($"ixnovik-server: data in {store.Folder}, admin on 127.0.0.1:{adminPort}");
