@@ -63,6 +63,12 @@ namespace Xamarin.Forms.Platform.Android
                 throw new InvalidOperationException("Call Forms.Init (Activity, Bundle) before LoadApplication.");
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Application.Current = application;
+            // As on Android, a new main page goes on a new platform: the modal pages over the old one go.
+            application.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    for (var n = application.NavigationProxy.ModalStack.Count; n > 0; n--) application.NavigationProxy.PopModalAsync(false);
+            };
             Screen.Current.Show(application, this);
         }
 
