@@ -326,7 +326,8 @@ namespace Ixnovik.ViewModels
 
         private async Task ShowCustomForm(bool loadCompanyContext = false)
         {            
-            if (loadCompanyContext)
+            // The company context belongs to the visit's form; a visit without one has none.
+            if (loadCompanyContext && Item.Visit.Form != null)
             {
                 var context = await CompanyContext.GetContext(Item.Company, Item.Visit.Form);
                 // A missing stored context starts from an empty object, so the technician fields
@@ -530,7 +531,7 @@ namespace Ixnovik.ViewModels
             {
                 webClient.DownloadProgressChanged += (sender, e) =>
                 {
-                    page.BindingContext.Progress = e.ProgressPercentage;
+                    page.BindingContext.Progress = e.ProgressPercentage / 100.0;
                 };
 
                 webClient.DownloadFileCompleted += async (sender, e) =>

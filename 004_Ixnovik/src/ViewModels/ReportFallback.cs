@@ -107,6 +107,8 @@ namespace Ixnovik.ViewModels
 		async void DoSendReport()
 		{
 			await Item.Finish();
+			// The rating is given after the meeting ended, whose save has already stored the visit.
+			await Item.Visit.Save(true, false);
 
 			// Author, company and opportunity are filled in only when there is note text; an empty
 			// note is never saved.

@@ -333,6 +333,7 @@ namespace Ixnovik.Databases.Models
             // Non collections
             if (Person == null) await Db.GetChild<Appointment>(this, nameof(Person));
             if (Company == null) await Db.GetChild<Appointment>(this, nameof(Company));
+            if (Contact == null) await Db.GetChild<Appointment>(this, nameof(Contact));
             if (Visit == null) await Db.GetChild<Appointment>(this, nameof(Visit));
 
             // Collections

@@ -35,10 +35,11 @@ namespace Ixnovik.Sync.ModelReceiveHandlers
                 return;
             }
 
-            // Loads the FormData child into the object; deletion depends on this having filled the
-            // property.
+            // The echo carries only the global keys: the local FormDataId is found from them before
+            // the child is loaded. A second copy of the echo finds the form data already deleted.
+            await DualKeyMatcher.PairForeignKeys(appointmentFormData);
             await Db.GetChild<AppointmentFormData>(appointmentFormData, "FormData");
-            await appointmentFormData.FormData.Delete();
+            if (appointmentFormData.FormData != null) await appointmentFormData.FormData.Delete();
         }
     }
 }
