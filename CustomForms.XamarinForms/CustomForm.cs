@@ -123,7 +123,7 @@ namespace CustomForms.XamarinForms
         /// Takes a picture through the platform's IMediaPicker (DependencyService) into a photo or signature field,
         /// with OnTakingPhoto / OnPhotoTaken around the camera.
         /// </summary>
-        internal async void TakePhoto(MediaField field, int quality, int size)
+        internal async Task TakePhoto(MediaField field, int quality, int size)
         {
             var picker = DependencyService.Get<IMediaPicker>();
             if (picker == null) return;

@@ -346,7 +346,7 @@ namespace CustomForms.XamarinForms
             var take = new Button
             {
                 Text = signature?.SignLabel ?? "Tirar foto",
-                Command = new Command(() => Form.TakePhoto((MediaField)field, photo?.Quality ?? PhotoField.DefaultQuality, photo?.Resolution ?? PhotoField.DefaultResolution)),
+                Command = new Command(async () => { await Form.TakePhoto((MediaField)field, photo?.Quality ?? PhotoField.DefaultQuality, photo?.Resolution ?? PhotoField.DefaultResolution); Refresh(); }),
             };
             if (signature == null)
             {
