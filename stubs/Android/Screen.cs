@@ -52,10 +52,23 @@ namespace PhoneStandIn
         /// <summary>The pages on view, outermost first.</summary>
         List<Page> Chain()
         {
-            var chain = new List<Page>();
-            if (app?.MainPage == null) return chain;
+            if (app?.MainPage == null) return new List<Page>();
             var modals = app.NavigationProxy.ModalStack;
-            for (var page = modals.Count > 0 ? modals[^1] : app.MainPage; page != null;)
+            return Chain(modals.Count > 0 ? modals[^1] : app.MainPage);
+        }
+
+        static bool IsPopup(Page page)
+        {
+            for (var type = page.GetType(); type != null; type = type.BaseType)
+                if (type.FullName == "Rg.Plugins.Popup.Pages.PopupPage") return true;
+            return false;
+        }
+
+        /// <summary>The pages on view from <paramref name="root"/> inwards.</summary>
+        static List<Page> Chain(Page root)
+        {
+            var chain = new List<Page>();
+            for (var page = root; page != null;)
             {
                 chain.Add(page);
                 if (page is FlyoutPage flyout) chain.Add(flyout.Flyout);
@@ -74,6 +87,10 @@ namespace PhoneStandIn
         void Sync()
         {
             var chain = Chain();
+            // A popup floats over the page beneath it, which stays on view (no Disappearing/Appearing for it).
+            var modals = app.NavigationProxy.ModalStack;
+            for (int i = modals.Count - 1; i >= 0 && IsPopup(modals[i]); i--)
+                chain.AddRange(Chain(i > 0 ? modals[i - 1] : app.MainPage));
             foreach (var page in chain.Where(p => !p.IsPlatformEnabled)) page.IsPlatformEnabled = true;
             foreach (var page in shown.Where(p => !chain.Contains(p))) page.SendDisappearing();
             foreach (var page in chain.Where(p => !shown.Contains(p))) page.SendAppearing();
@@ -110,7 +127,7 @@ namespace PhoneStandIn
             if (chain.Count == 0) { items.Add(new Item { Line = "(nothing on the screen)" }); return items; }
             var top = chain[^1];
             var title = chain.AsEnumerable().Reverse().Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            items.Add(new Item { Line = $"== {title} ==  [{top.GetType().Name}{(app.NavigationProxy.ModalStack.Count == 0 ? "" : top.GetType().BaseType?.Name == "PopupPage" ? ", popup" : ", modal")}]" });
+            items.Add(new Item { Line = $"== {title} ==  [{top.GetType().Name}{(app.NavigationProxy.ModalStack.Count == 0 ? "" : IsPopup(top) ? ", popup" : ", modal")}]" });
             foreach (var page in chain)
             {
                 if (page is FlyoutPage flyout) Inline(items, "menu", Visit(flyout.Flyout, new List<Item>()).Select(i => Opening(flyout, i)).ToList());
@@ -179,6 +196,13 @@ namespace PhoneStandIn
                 tap = () => gesture.SendTapped(view);
             var renderer = element is VisualElement v2 ? Renderer(v2) : null;
             string name = lastLabel;
+            // A star bar (a native RatingBar behind the app's renderer): typing a number taps that star.
+            if (renderer?.GetType().GetProperty("Control")?.GetValue(renderer) is Android.Widget.RatingBar stars)
+            {
+                name = "rating";
+                Add($"{stars.Rating:0} of {stars.NumStars}", v => stars.Rating = float.Parse(v, CultureInfo.InvariantCulture));
+                return;
+            }
             switch (element)
             {
                 case Label label:
@@ -212,6 +236,8 @@ namespace PhoneStandIn
                     Add($"{date.Date:yyyy-MM-dd}", v => date.Date = DateTime.Parse(v, CultureInfo.InvariantCulture));
                     return;
                 case TimePicker time:
+                    // A date and a time picker under one label: the time is "<label> time".
+                    if (items.LastOrDefault() is Item before && before.Name == name && before.Type != null) name += " time";
                     Add($"{time.Time:hh\\:mm}", v => time.Time = TimeSpan.Parse(v, CultureInfo.InvariantCulture));
                     return;
                 case ActivityIndicator busy:
@@ -230,6 +256,9 @@ namespace PhoneStandIn
                     return;
                 case Image when tap != null:
                     items.Add(new Item { Line = "  (image)", Name = "image", Tap = tap });
+                    return;
+                case Image { Source: StreamImageSource }:
+                    items.Add(new Item { Line = "  [picture]" });
                     return;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
@@ -307,6 +336,8 @@ namespace PhoneStandIn
             Action tap = inner.FirstOrDefault(i => i.IsText && i.Tap != null)?.Tap
                 ?? (() => { if (group < 0) list.NotifyRowTapped(index, cell); else list.NotifyRowTapped(group, index, cell); });
             if (text.Length > 0 || tap != null) items.Add(new Item { Line = "  - " + text, Name = text, Tap = cell.IsEnabled ? tap : null });
+            // Each tappable text inside the row (e.g. one of a day's appointments) is tapped by its own text.
+            if (cell.IsEnabled) items.AddRange(inner.Where(i => i.IsText && i.Tap != null).Select(i => new Item { Name = i.Name, Tap = i.Tap }));
             Controls(items, inner);
         }
 
