@@ -8,7 +8,7 @@ public static class Commands
 {
     public static readonly string[] Names = {
         "RELOAD_DATABASE", "REQUEST_DATABASE", "RESET_APP_DATA", "REMOTE_LOGOUT", "CHANGE_SETTINGS", "CHANGE_ACCOUNT_SETTINGS",
-        "COUPLE_DPK", "MODEL_RESYNC", "OUTGOING_MESSAGE_EDIT", "SAVE_ERROR", "REQUEST_DEVICE_INFO", "APP_VERSION" };
+        "COUPLE_DPK", "MODEL_RESYNC", "OUTGOING_MESSAGE_EDIT", "SAVE_ERROR", "REQUEST_DEVICE_INFO", "APP_VERSION", "MODEL_SAVE" };
 
     public static async Task<JsonObject> Send(Store store, Broker broker, string command, Rec user, JsonObject given)
     {
@@ -35,6 +35,13 @@ public static class Commands
                 payload["settings"] = store.RemoteSettings(account, given);
                 given = new JsonObject();
                 break;
+            case "MODEL_SAVE":
+                // A record saved elsewhere (the back office, another device): stored, then broadcast as the server does.
+                string model = (string)given["model"];
+                var record = Broker.ModelSave(store.Save(model, (int?)given["pk"], account, given["fields"].AsObject()), "back-office");
+                var dataTopic = $"{account}/data/apps/{model.Replace(".", "/models/")}";
+                await broker.Send(dataTopic, record);
+                return new JsonObject { ["sent"] = new JsonArray(dataTopic), ["payload"] = record.DeepClone() };
             case "CHANGE_ACCOUNT_SETTINGS":
                 given["modification_timestamp"] ??= Store.Now();
                 // Sent on the user topic: on a device topic without a sender the app would take it as its own echo.
