@@ -19,7 +19,8 @@ namespace Ixnovik.Sync.MessageHandlers
 
         private string EDIT_ACTION = "edit";
 
-        private Lazy<string> CurrentDeviceId = new Lazy<string>(() => AppConfig.DeviceId);
+        // Read on each message: a new sign-in gives the device a new id.
+        private string CurrentDeviceId => AppConfig.DeviceId;
 
         private ModelSaveHandler() { }
 
@@ -53,7 +54,7 @@ namespace Ixnovik.Sync.MessageHandlers
                 var transactionUuid = message.Data.Value<string>("transaction_uuid");
                 // An empty device id never counts as this device, even if the configured id is
                 // empty too.
-                var isSameDevice = deviceId != string.Empty && (deviceId == CurrentDeviceId.Value);
+                var isSameDevice = deviceId != string.Empty && (deviceId == CurrentDeviceId);
 
                 modelName = message.Data["model"].Value<string>();
                 var remoteModel = RemoteModelSet.Instance.GetByRemoteModelName(modelName);
