@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Ixnovik.Droid;
 using PhoneStandIn;
@@ -94,6 +95,13 @@ namespace Ixnovik.Tests
         {
             if (Screen.App.MainPage is not Pages.Home) await EnsureHome();
             await Do("tap " + item);
+        }
+
+        /// <summary>Sends a server command to a user's devices through the server stand-in's admin route (README "The servers").</summary>
+        public static async Task SendCommand(string command, string user = "ana", string json = "{}")
+        {
+            using var http = new HttpClient();
+            (await http.PostAsync($"http://127.0.0.1:8180/admin/send/{command}/{user}", new StringContent(json))).EnsureSuccessStatusCode();
         }
 
         /// <summary>Waits until <paramref name="probe"/> gives a value other than its default (false, null, 0); fails after a minute.</summary>
