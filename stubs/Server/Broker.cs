@@ -27,6 +27,9 @@ public class Broker
 
     readonly Store store;
     readonly MqttServer server;
+    // The record each new save made, by its transaction id: the app sends a save again when a later one is answered
+    // first (RetryPriorEntries), and that second copy is the same record, not a new one.
+    readonly Dictionary<string, int> created = new();
     readonly Channel<(string Device, int User, int Account, byte[] Payload)> upstream =
         Channel.CreateUnbounded<(string, int, int, byte[])>();
 
@@ -189,7 +192,9 @@ public class Broker
         if (fields["attachment"] is JsonValue a && a.TryGetValue<string>(out var path) && path != "" && !path.Contains("://"))
             fields["attachment"] = "https://portal.worksite.example/" + path.TrimStart('/');
 
+        if (pk == null && transaction != null && created.TryGetValue(transaction, out var known)) pk = known;
         var rec = store.Save(model, pk, account, fields);
+        if (transaction != null) created.TryAdd(transaction, rec.Pk);
         if (Feed.Contains(model)) WriteFeed(rec, user, account);
         if (StoreOnly.Contains(model)) return;
 
