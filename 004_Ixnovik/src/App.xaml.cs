@@ -49,6 +49,8 @@ namespace Ixnovik
                 await PeriodicJob.ScheduleJob();
                 MqttSyncClient.Instance.RunOnBackground();
                 await GamificationLoader.Instance.Load();
+                // The regions are kept in memory only, so a restart sets them up again.
+                await Geofence.Instance.MonitorAppointments();
             }
 
             await SystemTimeCheck.Instance.Run();
