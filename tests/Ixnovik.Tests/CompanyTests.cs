@@ -173,10 +173,11 @@ namespace Ixnovik.Tests
             await AppFixture.Until(() => app.Screen.TopPage is Pages.PhoneCallReport, "the call's report");
             var call = Model<ViewModels.PhoneCallReport>().Item;
             await app.Do("type Note = " + note);
+            await app.Do("type rating = 4");
             await app.Do("tap Send report");
 
             await Shows("Pending only");
-            Assert.Equal(("D", 13), (call.Appointment.Status, call.Appointment.Company.GlobalId));
+            Assert.Equal(("D", 13, 4), (call.Appointment.Status, call.Appointment.Company.GlobalId, call.Rating));
             var saved = await Db.Get<Note>(n => n.Value == note);
             Assert.Equal(call.Appointment.CompanyId, saved.CompanyId);
             foreach (BaseModel model in new BaseModel[] { call, call.Appointment, saved })
