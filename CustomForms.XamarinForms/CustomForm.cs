@@ -32,7 +32,13 @@ namespace CustomForms.XamarinForms
     /// </summary>
     public class CustomForm : NavigationPage
     {
+        /// <summary>
+        /// The answers of the forms that sent the user to the camera, by their identification: the platform may drop
+        /// the form's screen meanwhile and the app start the form again, which then carries on from them.
+        /// </summary>
+        static readonly Dictionary<string, JObject> drafts = new Dictionary<string, JObject>();
         readonly Dictionary<PageController, Page> pages = new Dictionary<PageController, Page>();
+        string identification;
         /// <summary>True while this class pops pages itself, so Popped only follows the user's back button.</summary>
         bool popping;
 
@@ -62,12 +68,11 @@ namespace CustomForms.XamarinForms
         public void Start(string formDefinition, string formIdentification, string context)
         {
             var definition = JObject.Parse(formDefinition);
-            if (!string.IsNullOrEmpty(context))
-            {
-                var data = definition[CustomFormKeys.CONTEXT] as JObject ?? new JObject();
-                data.Merge(JObject.Parse(context));
-                definition[CustomFormKeys.CONTEXT] = data;
-            }
+            var data = definition[CustomFormKeys.CONTEXT] as JObject ?? new JObject();
+            if (!string.IsNullOrEmpty(context)) data.Merge(JObject.Parse(context));
+            identification = formIdentification ?? string.Empty;
+            if (drafts.TryGetValue(identification, out var draft)) data.Merge(draft);
+            definition[CustomFormKeys.CONTEXT] = data;
             definition[CustomFormKeys.FORM_IDENTIFICATION] = formIdentification;
 
             Workflow = new WorkflowController(definition.ToString());
@@ -128,6 +133,7 @@ namespace CustomForms.XamarinForms
             var picker = DependencyService.Get<IMediaPicker>();
             if (picker == null) return;
             OnTakingPhoto?.Invoke(this, EventArgs.Empty);
+            drafts[identification] = Workflow.Context.Data;
             var capture = picker.AllocatePhotoCaptureContext();
             try
             {
@@ -189,6 +195,7 @@ namespace CustomForms.XamarinForms
         /// <summary>Runs the form's "on_complete" app trigger (a "call" expression gives the handler's task), then tells the app.</summary>
         async void OnReportSubmitted(object sender, EventArgs e)
         {
+            drafts.Remove(identification);
             var trigger = Workflow.Context.FormDefinition[CustomFormKeys.APP_TRIGGERS]?[CustomFormKeys.ON_COMPLETE_TRIGGER];
             if (trigger != null && Factory.CreateNode(Workflow.Context, trigger)?.Evaluate(CustomFormKeys.ON_COMPLETE_TRIGGER) is Task task)
             {

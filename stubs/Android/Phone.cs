@@ -40,6 +40,10 @@ namespace PhoneStandIn
         /// <summary>Exceptions that reached the UI thread's loop (on a phone, the app would stop).</summary>
         public static IReadOnlyList<Exception> Errors => errors;
         public static string CallNumber { get; private set; }
+        /// <summary>Android's developer option "Don't keep activities" (IXNOVIK_DONT_KEEP_ACTIVITIES=1): an activity that
+        /// another one covers is destroyed, and made again, with its saved state, when it comes back to the front.</summary>
+        public static bool DontKeepActivities { get; set; } = Environment.GetEnvironmentVariable("IXNOVIK_DONT_KEEP_ACTIVITIES") == "1";
+        static readonly HashSet<Activity> destroyed = new HashSet<Activity>();
         public static bool Closed { get; private set; }
 
         /// <summary>Starts the app of <paramref name="app"/> as Android does and returns its screen once it is idle.</summary>
@@ -133,6 +137,7 @@ namespace PhoneStandIn
                 Remove(top);
             else
                 top.Lifecycle("stop");
+            if (DontKeepActivities && stack.Contains(top) && destroyed.Add(top)) top.Lifecycle("destroy");
         }
 
         internal static void Finish(Activity activity)
@@ -147,7 +152,15 @@ namespace PhoneStandIn
                 if (wasTop) activity.Lifecycle("pause");
                 stack.RemoveAt(index);
                 var top = CurrentActivity;
-                if (wasTop && top != null)
+                if (wasTop && top != null && destroyed.Remove(top))
+                {
+                    var again = (Activity)Activator.CreateInstance(top.GetType());
+                    again.Intent = top.Intent;
+                    stack[stack.Count - 1] = top = again;
+                    again.Lifecycle("create", new Android.OS.Bundle());
+                    again.Lifecycle("start");
+                }
+                else if (wasTop && top != null)
                 {
                     top.Lifecycle("restart");
                     top.Lifecycle("start");

@@ -46,7 +46,19 @@ namespace PhoneStandIn
             MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (_, a) => dialogs.Add(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (_, a) => dialogs.Add(a));
             UiThread.Idle = Sync;
+            application.DescendantAdded += (_, e) =>
+            {
+                if (e.Element is ScrollView scroll) { scroll.ScrollToRequested -= ScrollTo; scroll.ScrollToRequested += ScrollTo; }
+            };
             Sync();
+        }
+
+        /// <summary>A scroll view scrolls at once and says so (its ScrollToAsync waits for that).</summary>
+        static void ScrollTo(object sender, ScrollToRequestedEventArgs e)
+        {
+            var scroll = (IScrollViewController)sender;
+            if (e.Mode == ScrollToMode.Position) scroll.SetScrolledPosition(e.ScrollX, e.ScrollY);
+            scroll.SendScrollFinished();
         }
 
         /// <summary>The pages on view, outermost first.</summary>

@@ -122,6 +122,7 @@ namespace Ixnovik.Tests
         [Fact]
         public async Task AttachmentDownloadsAndOpens()
         {
+            await app.EnsureHome();
             var appointment = await Db.Get<Appointment>(a => a.GlobalId == 83);
             await Open(appointment);
             foreach (var text in new[] { "09:30 to 10:30", "Introduce the catalogue.", "(pin Store at 41.148, -8.6058)" })
@@ -197,8 +198,9 @@ namespace Ixnovik.Tests
             await EndVisitInProgress();
         }
 
-        /// <summary>The appointment's form: answers, a photo and a signature through the camera, finish and submit; the
-        /// report's form data syncs (its local copy goes once paired) and the follow-up macro makes an appointment.</summary>
+        /// <summary>The appointment's form: answers, a photo (a camera trip that loses the app's screen) and a signature,
+        /// finish and submit; the report's form data syncs (its local copy goes once paired) with the answers given before
+        /// the camera, and the follow-up macro makes an appointment.</summary>
         [Fact]
         public async Task ReportWithFormIsSubmittedAndSynced()
         {
@@ -212,7 +214,22 @@ namespace Ixnovik.Tests
                 "type Schedule a follow-up = on", "tap Próximo", $"type When = {followUp:yyyy-MM-dd}", "type When time = 09:15", "tap Próximo" })
                 await app.Do(command);
             await Shows("Shop front");
-            await app.Do("tap Tirar foto");
+            // The camera trip with Android's "Don't keep activities": the app is made again and reopens the form where
+            // it was, with its answers and the picture.
+            var before = app.Screen.App;
+            Phone.DontKeepActivities = true;
+            try
+            {
+                await app.Do("tap Tirar foto");
+                await AppFixture.Until(() => app.Screen.App != before && app.Screen.Render().Contains("[picture]"), "the form again with the picture");
+            }
+            finally
+            {
+                Phone.DontKeepActivities = false;
+            }
+            foreach (var command in new[] { "tap Anterior", "tap Anterior" }) await app.Do(command);
+            await Shows("[Summary: Oven ordered]");
+            foreach (var command in new[] { "tap Próximo", "tap Próximo" }) await app.Do(command);
             await Shows("[picture]");
             await app.Do("tap Sign");
             await app.Do("tap End meeting");
