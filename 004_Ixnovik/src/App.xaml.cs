@@ -89,6 +89,8 @@ namespace Ixnovik
             Device.BeginInvokeOnMainThread(async () =>
             {
                 MqttSyncClient.Instance.Stop();
+                // The connection's last acknowledgements still write to the database: it goes once they are done (5 s at most).
+                for (int i = 0; i < 50 && MqttSyncClient.Instance.IsRunning; i++) await System.Threading.Tasks.Task.Delay(100);
                 await PeriodicJob.CancelJob();
                 GamificationLoader.Instance.Unload();
                 AppConfig.Clear();
