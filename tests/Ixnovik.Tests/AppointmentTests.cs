@@ -21,6 +21,13 @@ namespace Ixnovik.Tests
 
         Task Shows(string text) => AppFixture.Until(() => app.Screen.Render().Contains(text), text + " on the screen:\n" + app.Screen.Render());
 
+        /// <summary>The stored row that matches, or null.</summary>
+        static async Task<T> Find<T>(System.Linq.Expressions.Expression<Func<T, bool>> match) where T : IDbModel, new()
+        {
+            try { return await Db.Get(match); }
+            catch (InvalidOperationException) { return default; }
+        }
+
         static Task<int?> Synced(BaseModel model) =>
             AppFixture.Until(async () => { await model.RefreshFromDb(); return model.GlobalId; }, model.GetType().Name + " synced");
 
@@ -33,24 +40,32 @@ namespace Ixnovik.Tests
 
         /// <summary>
         /// Home's "+": a new appointment on <paramref name="day"/> (tomorrow if null: today's appointments at the address
-        /// where the phone is start by themselves, through their geofence) for the company's first address, saved.
+        /// where the phone is start by themselves, through their geofence) at the company's address, saved.
         /// </summary>
-        async Task<Appointment> Create(string company, bool form, DateTime? day = null, string time = null)
+        async Task<Appointment> Create(string company, string address, bool form, DateTime? day = null, string time = null)
         {
             var objective = Unique("Visit");
             await app.EnsureHome();
             await app.Do("tap +");
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.AppointmentEdit, "the new appointment's page");
             await app.Do("type Objective = " + objective);
             await app.Do($"type Date = {day ?? DateTime.Today.AddDays(1):yyyy-MM-dd}");
             if (time != null) await app.Do("type Time = " + time);
             await app.Do("tap Select a company");
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.Companies, "the company picker");
             await Shows(company);
             await app.Do("tap " + company);
             var edit = (ViewModels.AppointmentEdit)app.Screen.TopPage.BindingContext;
             await AppFixture.Until(() => edit.Address, "the company's first address");
+            await app.Do("tap Select an address");
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.Addresses, "the address picker");
+            await Shows(address);
+            await app.Do("tap " + address);
             if (form)
             {
                 await app.Do("tap Select a form");
+                await AppFixture.Until(() => app.Screen.TopPage is Pages.CustomForms, "the form picker");
+                await Shows("visit-report");
                 await app.Do("tap visit-report");
             }
             await app.Do("tap Save");
@@ -69,7 +84,9 @@ namespace Ixnovik.Tests
             await app.Do("type Pending only = off");
             await Shows(appointment.Name);
             await app.Do("tap " + appointment.Name);
-            var page = await AppFixture.Until(() => app.Screen.TopPage as Pages.Appointment, "the appointment's page");
+            Pages.Appointment page;
+            try { page = await AppFixture.Until(() => app.Screen.TopPage as Pages.Appointment, "the appointment's page"); }
+            catch (TimeoutException) { throw new TimeoutException("no appointment's page:\n" + app.Screen.Render()); }
             var model = (ViewModels.Appointment)page.BindingContext;
             await AppFixture.Until(() => !model.IsValidating, "the check-in validation");
             return model;
@@ -98,7 +115,7 @@ namespace Ixnovik.Tests
         public async Task CreatedAppointmentSyncsAndIsListedOnItsDay()
         {
             var day = DateTime.Today.AddDays(3);
-            var appointment = await Create("Oficina Rapida", true, day, "10:30");
+            var appointment = await Create("Oficina Rapida", "Workshop", true, day, "10:30");
 
             var (scheduling, visit) = (appointment.BeginningScheduling, appointment.Visit);
             Assert.NotNull(await Synced(appointment));
@@ -153,8 +170,8 @@ namespace Ixnovik.Tests
         public async Task CheckInFollowsTheRules()
         {
             await EndVisitInProgress();
-            var far = await Create("Oficina Rapida", false);
-            var near = await Create("Padaria Central", true);
+            var far = await Create("Oficina Rapida", "Workshop", false);
+            var near = await Create("Padaria Central", "Main shop", true);
 
             var model = await Open(near);
             await ChangeAccount("{\"block_checks_outside_working_hours\": true}");
@@ -205,7 +222,7 @@ namespace Ixnovik.Tests
         public async Task ReportWithFormIsSubmittedAndSynced()
         {
             await EndVisitInProgress();
-            var appointment = await Create("Padaria Central", true);
+            var appointment = await Create("Padaria Central", "Main shop", true);
             await Open(appointment);
             await app.Do("tap Check in");
             await Shows("Customer mood");
@@ -237,14 +254,14 @@ namespace Ixnovik.Tests
             await app.Do("tap Send visit report");
             await AppFixture.Until(() => app.Screen.TopPage is Pages.Appointments, "the appointments after the report");
 
-            var report = await AppFixture.Until(() => Db.Get<AppointmentFormData>(f => f.AppointmentId == appointment.Id), "the report's form data");
+            var report = await AppFixture.Until(() => Find<AppointmentFormData>(f => f.AppointmentId == appointment.Id), "the report's form data");
             Assert.Equal("P", report.Status);
             Assert.NotNull(await Synced(report));
             await AppFixture.Until(async () => await Db.Get<CustomFormData>(report.FormDataId) == null, "the paired form data dropped");
             await Synchronized(appointment);
             Assert.Equal("D", appointment.Status);
 
-            var next = await AppFixture.Until(() => Db.Get<Appointment>(a => a.Name == appointment.Name && a.Id != appointment.Id), "the follow-up");
+            var next = await AppFixture.Until(() => Find<Appointment>(a => a.Name == appointment.Name && a.Id != appointment.Id), "the follow-up");
             await next.GetDetails();
             Assert.Equal(followUp, next.BeginningScheduling.Beginning);
             Assert.NotNull(await Synced(next));
@@ -255,7 +272,7 @@ namespace Ixnovik.Tests
         public async Task FallbackReportEndsRatesAndNotes()
         {
             await EndVisitInProgress();
-            var appointment = await Create("Padaria Central", false);
+            var appointment = await Create("Padaria Central", "Main shop", false);
             await Open(appointment);
             await app.Do("tap Check in");
             await AppFixture.Until(() => app.Screen.TopPage is Pages.ReportFallback, "the plain report");
@@ -272,7 +289,7 @@ namespace Ixnovik.Tests
             await Synchronized(visit);
             Assert.Equal(4, visit.Rating);
             Assert.NotNull(visit.EndTime);
-            var note = await AppFixture.Until(() => Db.Get<Note>(n => n.AppointmentId == appointment.Id), "the note");
+            var note = await AppFixture.Until(() => Find<Note>(n => n.AppointmentId == appointment.Id), "the note");
             Assert.Equal("Delivered on time", note.Value);
             Assert.NotNull(await Synced(note));
         }
@@ -280,7 +297,7 @@ namespace Ixnovik.Tests
         [Fact]
         public async Task CancelledAppointmentLeavesTheList()
         {
-            var appointment = await Create("Mercado Azul", false, DateTime.Today);
+            var appointment = await Create("Mercado Azul", "Store", false, DateTime.Today);
             await Open(appointment);
             await app.Do("tap Cancel");
             await Shows("Are you sure?");
