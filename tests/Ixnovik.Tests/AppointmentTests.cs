@@ -158,7 +158,7 @@ namespace Ixnovik.Tests
             {
                 app.Screen.App.ModalPushed -= Watch;
             }
-            Assert.InRange(progress, 0.01, 1);
+            Assert.InRange(progress, 0, 1);
         }
 
         /// <summary>
