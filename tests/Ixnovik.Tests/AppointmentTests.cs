@@ -42,7 +42,7 @@ namespace Ixnovik.Tests
         /// Home's "+": a new appointment on <paramref name="day"/> (tomorrow if null: today's appointments at the address
         /// where the phone is start by themselves, through their geofence) at the company's address, saved.
         /// </summary>
-        async Task<Appointment> Create(string company, string address, bool form, DateTime? day = null, string time = null)
+        async Task<Appointment> Create(string company, string address, bool form, DateTime? day = null, string time = null, string contact = null)
         {
             var objective = Unique("Visit");
             await app.EnsureHome();
@@ -61,6 +61,13 @@ namespace Ixnovik.Tests
             await AppFixture.Until(() => app.Screen.TopPage is Pages.Addresses, "the address picker");
             await Shows(address);
             await app.Do("tap " + address);
+            if (contact != null)
+            {
+                await app.Do("tap Select a contact");
+                await AppFixture.Until(() => app.Screen.TopPage is Pages.Contacts, "the contact picker");
+                await Shows(contact);
+                await app.Do("tap " + contact);
+            }
             if (form)
             {
                 await app.Do("tap Select a form");
@@ -132,6 +139,27 @@ namespace Ixnovik.Tests
             var row = app.Screen.Render().Split('\n').First(l => l.Contains(appointment.Name));
             Assert.StartsWith($"  - {day:dd} | {day:ddd} |", row);
             await app.Do("type Pending only = on");
+        }
+
+        /// <summary>Edit on an appointment: its contact is there, and the new date and time are a new scheduling that syncs.</summary>
+        [Fact]
+        public async Task RescheduleAddsASchedulingThatSyncs()
+        {
+            var appointment = await Create("Mercado Azul", "Store", false, DateTime.Today.AddDays(2), "09:00", "Eva Santos");
+            await Open(appointment);
+            await app.Do("tap Edit");
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.AppointmentEdit, "the edit page");
+            Assert.Contains(": Eva Santos]", app.Screen.Render());
+            var day = DateTime.Today.AddDays(4);
+            await app.Do($"type Date = {day:yyyy-MM-dd}");
+            await app.Do("type Time = 14:00");
+            await app.Do("tap Save");
+            await Shows("14:00 to 15:00");
+
+            await appointment.GetDetails();
+            var scheduling = appointment.BeginningScheduling;
+            Assert.Equal((2, day.AddHours(14)), (appointment.Schedulings.Count, scheduling.Beginning));
+            Assert.NotNull(await Synced(scheduling));
         }
 
         /// <summary>A seed appointment of tomorrow: its schedule, briefing, address pin and attachment, which downloads
