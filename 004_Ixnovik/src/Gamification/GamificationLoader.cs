@@ -92,6 +92,9 @@ namespace Ixnovik.Gamification
             {
                 ActiveAggregations.Clear();
                 LockedAchievements.Clear();
+                // Cleared instances receive no more messages, so the next sign-in gets new ones.
+                LockedAchievements = new LockedAchievementsManager();
+                ActiveAggregations = new ActiveAggregations();
             }
         }
 

@@ -1,4 +1,6 @@
+using System;
 using System.Threading.Tasks;
+using Ixnovik.Databases;
 using Ixnovik.Databases.Models;
 using Ixnovik.Helpers;
 using Xamarin.Essentials;
@@ -40,6 +42,34 @@ namespace Ixnovik.Services
             info.Speed = position.Speed;
             await Send(info);
             await Geofence.Instance.CheckRegions(position);
+            await CheckOffice(position);
+        }
+
+        /// <summary>
+        /// The user-in-office events: one starts when the position comes within EnterOfficeDistance of an account
+        /// address (one of no company), and the open one ends once the position is farther than QuitOfficeDistance
+        /// from its address.
+        /// </summary>
+        private static async Task CheckOffice(Xamarin.Essentials.Location position)
+        {
+            UserInOfficeEvent open = null;
+            try { open = await UserInOfficeEvent.GetLastEvent(); } catch (InvalidOperationException) { }
+            foreach (Address address in await Address.GetAccountAddresses())
+            {
+                var point = (await Db.GetWithChildren<Address>(address.Id)).MainLocation;
+                if (point?.HasCoordinates != true) continue;
+                double meters = position.CalculateDistance(new Xamarin.Essentials.Location(point.Latitude.Value, point.Longitude.Value), DistanceUnits.Kilometers) * 1000;
+                if (open == null && meters <= RemoteConfig.EnterOfficeDistance)
+                {
+                    var here = new Databases.Models.Location { Latitude = position.Latitude, Longitude = position.Longitude, Accuracy = position.Accuracy ?? 0 };
+                    await UserInOfficeEvent.CreateEvent(AppConfig.User, here, address);
+                    return;
+                }
+                if (open?.AddressId == address.Id && meters > RemoteConfig.QuitOfficeDistance)
+                {
+                    UserInOfficeEvent.EndEvent(open);
+                }
+            }
         }
 
         private static async Task<KeepAliveInfo> CreateInfo()

@@ -95,7 +95,7 @@ namespace Ixnovik.Databases.Models
         /// </summary>
         public static async void EndEvent(UserInOfficeEvent userInOffice) {
             userInOffice.EndTime = DateTime.Now;
-            await userInOffice.Save();
+            await userInOffice.Save(syncCreate: true);
         }
         #endregion
     }

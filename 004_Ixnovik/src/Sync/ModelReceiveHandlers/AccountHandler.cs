@@ -31,7 +31,7 @@ namespace Ixnovik.Sync.ModelReceiveHandlers
                 else
                 {
                     // Otherwise refreshes the cached current account from the saved record.
-                    await AppConfig.GetCurrentAccount();
+                    AppConfig.GetData();
                 }
             }
         }
