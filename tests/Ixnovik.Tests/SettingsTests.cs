@@ -298,7 +298,7 @@ namespace Ixnovik.Tests
             await app.EnsureHome();
             var home = Environment.GetEnvironmentVariable("IXNOVIK_POSITION");
             var name = Unique("Geofence");
-            var when = DateTime.Now.AddMinutes(5);
+            var when = DateTime.Now.AddMinutes(1);
             Appointment made = null;
             try
             {
