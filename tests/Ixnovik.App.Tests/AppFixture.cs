@@ -80,7 +80,7 @@ namespace Ixnovik.Tests
                     else await Task.Delay(200);
                 }
                 else if (top is Pages.ShowPin) await Do("tap Continue");
-                else if (top is Pages.PinInput) foreach (var digit in Pin) await Do("tap " + digit);
+                else if (top is Pages.PinInput) foreach (var digit in Pin) { if (Screen.TopPage is Pages.PinInput) await Do("tap " + digit); }
                 else if (Screen.App.MainPage is Pages.Home home && Screen.App.MainPage.Navigation.ModalStack.Count == 0
                          && home.Detail is NavigationPage nav && nav.StackDepth == 1 && top is Pages.Appointments) return;
                 else if (Screen.App.MainPage is Pages.Home && Screen.App.MainPage.Navigation.ModalStack.Count == 0) await Menu("Appointments");
