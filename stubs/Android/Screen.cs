@@ -387,13 +387,13 @@ namespace PhoneStandIn
             switch (verb)
             {
                 case "tap":
-                    await UiThread.Run(() => Find(rest, "tap", i => i.Tap != null).Tap());
+                    await Act(rest, "tap", i => i.Tap != null, i => i.Tap());
                     break;
                 case "type":
                     int eq = rest.IndexOf('=');
                     if (eq < 0) throw new ArgumentException("type <field> = <text>");
                     var value = rest.Substring(eq + 1).Trim();
-                    await UiThread.Run(() => Find(rest.Substring(0, eq).Trim(), "type into", i => i.Type != null).Type(value));
+                    await Act(rest.Substring(0, eq).Trim(), "type into", i => i.Type != null, i => i.Type(value));
                     break;
                 case "back":
                     await UiThread.Run(Back);
@@ -437,14 +437,25 @@ namespace PhoneStandIn
             else Phone.CurrentActivity?.OnBackPressed();
         }
 
-        Item Find(string name, string verb, Func<Item, bool> usable)
+        /// <summary>Acts on the item named <paramref name="name"/>; one that is not on the screen yet (a list still loading)
+        /// is waited for, as a user waits, for up to 10 s.</summary>
+        async Task Act(string name, string verb, Func<Item, bool> usable, Action<Item> act)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < until; await Task.Delay(100))
+                if (await UiThread.Run(() => Find(name, verb, usable, false) is Item item && Run(act, item))) return;
+            await UiThread.Run(() => act(Find(name, verb, usable)));
+        }
+
+        static bool Run(Action<Item> act, Item item) { act(item); return true; }
+
+        Item Find(string name, string verb, Func<Item, bool> usable, bool required = true)
         {
             // The page's own items come before the menu's (on a phone the menu is hidden until it is opened).
             var candidates = Build().Where(i => usable(i) && !string.IsNullOrEmpty(i.Name)).OrderBy(i => i.InMenu).ToList();
             return candidates.FirstOrDefault(i => string.Equals(i.Name.Trim(), name, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(i => i.Name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(i => i.Name.Contains(name, StringComparison.OrdinalIgnoreCase))
-                ?? throw new ArgumentException($"nothing named \"{name}\" to {verb} (there is: {string.Join(", ", candidates.Select(i => i.Name))})");
+                ?? (required ? throw new ArgumentException($"nothing named \"{name}\" to {verb} (there is: {string.Join(", ", candidates.Select(i => i.Name))})") : null);
         }
 
         /// <summary>Waits until the screen shows <paramref name="text"/>; false after the timeout.</summary>
