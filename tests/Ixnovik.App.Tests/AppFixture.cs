@@ -76,7 +76,11 @@ namespace Ixnovik.Tests
                 else if (top is Pages.LoadData load)
                 {
                     var model = (ViewModels.LoadData)load.BindingContext;
-                    if (model.Progress >= 1 && !model.IsSyncing) await Do("tap Continue");
+                    if (model.Progress >= 1 && !model.IsSyncing)
+                    {
+                        await Do("tap Continue");
+                        await Until(() => Screen.TopPage is not Pages.LoadData || AlertOpen, "the page after the download");
+                    }
                     else await Task.Delay(200);
                 }
                 else if (top is Pages.ShowPin) await Do("tap Continue");

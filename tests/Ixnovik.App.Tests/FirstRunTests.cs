@@ -47,7 +47,7 @@ namespace Ixnovik.Tests
             Assert.True(AppConfig.InitialSyncComplete);
 
             await app.Do("tap Continue");
-            Assert.IsType<Pages.ShowPin>(app.Screen.TopPage);
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.ShowPin, "the PIN page");
             Assert.Contains(AppFixture.Pin, app.Screen.Render());
             await app.Do("tap Continue");
             await AppFixture.Until(() => app.Screen.TopPage is Pages.Appointments, "Home");
