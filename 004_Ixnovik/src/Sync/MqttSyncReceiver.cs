@@ -43,6 +43,16 @@ namespace Ixnovik.Sync
                 return;
             }
 
+            await ToIncoming(e).Insert();
+
+            // Wakes the processor only after the row is committed, so the processor finds it.
+            MqttSyncReceiverProcessor.Instance.Set();
+
+            LastProcessedMessage = Environment.TickCount;
+        }
+
+        private IncomingQueue ToIncoming(PublishReceivedEventArgs e)
+        {
             // Encoding.Default decodes with the platform default, while publishes here are encoded
             // as UTF-8.
             var message = Encoding.Default.GetString(e.Message);
@@ -61,12 +71,7 @@ namespace Ixnovik.Sync
                 m.ContainsKey("transaction_uuid"))
                 incoming.TransactionUuid = (string)m["transaction_uuid"];
 
-            await incoming.Insert();
-
-            // Wakes the processor only after the row is committed, so the processor finds it.
-            MqttSyncReceiverProcessor.Instance.Set();
-
-            LastProcessedMessage = Environment.TickCount;
+            return incoming;
         }
 
         internal async Task ReceiveMessages(PublishReceivedEventArgs[] publishes)
@@ -86,17 +91,7 @@ namespace Ixnovik.Sync
                     {
                         if (e.Message == null || e.Message.Length == 0) continue;
 
-                        var message = Encoding.Default.GetString(e.Message);
-                        var m = JObject.Parse(message);
-
-                        c.Insert(new IncomingQueue
-                        {
-                            DupFlag = e.DupFlag,
-                            Topic = e.Topic,
-                            Message = message,
-                            Priority = MessagePrioritizer.Prioritize(e, message),
-                            TransactionUuid = (string)m["message_type"] == "MODEL_SAVE" ? (string)m["transaction_uuid"] : null
-                        });
+                        c.Insert(ToIncoming(e));
                     }
                 });
             }
