@@ -441,12 +441,19 @@ namespace PhoneStandIn
         /// is waited for, as a user waits, for up to 10 s.</summary>
         async Task Act(string name, string verb, Func<Item, bool> usable, Action<Item> act)
         {
-            for (var until = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < until; await Task.Delay(100))
-                if (await UiThread.Run(() => Find(name, verb, usable, false) is Item item && Run(act, item))) return;
-            await UiThread.Run(() => act(Find(name, verb, usable)));
+            for (var until = DateTime.UtcNow.AddSeconds(10); ; await Task.Delay(100))
+            {
+                // The last look, after the 10 s, throws when the item is still not there.
+                var last = DateTime.UtcNow >= until;
+                var done = await UiThread.Run(() =>
+                {
+                    var item = Find(name, verb, usable, last);
+                    if (item != null) act(item);
+                    return item != null;
+                });
+                if (done) return;
+            }
         }
-
-        static bool Run(Action<Item> act, Item item) { act(item); return true; }
 
         Item Find(string name, string verb, Func<Item, bool> usable, bool required = true)
         {
