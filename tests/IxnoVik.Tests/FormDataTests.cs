@@ -2,11 +2,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Windows.Forms;
 using IxnoVikCaltavikSoftware;
 using Xunit;
 
-// The form's own data code (private members), on a form whose constructor did not run: the constructor
-// builds the window and asks about the helper, which needs a display and a person.
+// The form's own data and page code (private members), on a form whose constructor did not run: the constructor
+// builds the window and asks about the helper, which needs a person (the page's controls need a display).
 public class FormDataTests
 {
     private readonly IxnoVikForm form = (IxnoVikForm)FormatterServices.GetUninitializedObject(typeof(IxnoVikForm));
@@ -28,6 +29,18 @@ public class FormDataTests
         Assert.Equal("10.99.0.3", Call("AdjacentIP", "10.99.0.2"));
         Assert.Equal("10.99.0.253", Call("AdjacentIP", "10.99.0.254"));
         Assert.Equal("Invalid TLS IP.", Assert.ThrowsAny<System.Exception>(() => Call("AdjacentIP", "10.99.0.x")).Message);
+    }
+
+    [Fact]
+    public void ClearingThePageDisposesEveryOldControl()
+    {
+        var page = new Panel();
+        var old = new List<Label>();
+        for (int i = 0; i < 5; i++) { old.Add(new Label()); page.Controls.Add(old[i]); }
+        Set("page", page);
+        Call("ClearPage");
+        Assert.Empty(page.Controls);
+        Assert.All(old, c => Assert.True(c.IsDisposed));
     }
 
     [Fact]

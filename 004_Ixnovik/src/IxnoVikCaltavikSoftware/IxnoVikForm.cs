@@ -163,7 +163,7 @@ namespace IxnoVikCaltavikSoftware
         /// </summary>
         private void ClearPage()
         {
-            foreach (Control c in page.Controls) c.Dispose();
+            foreach (Control c in page.Controls.Cast<Control>().ToList()) c.Dispose();
             page.Controls.Clear();
         }
         private void AddHeader(string title, string sub)
