@@ -20,7 +20,7 @@ namespace CustomForms.Core.Expressions
                 // it is given. Without the clone, the form definition's own token would lose its
                 // first item.
                 var array = token.DeepClone() as JArray;
-                var expression = CreateExpression(context, array);
+                var expression = array.Count > 0 ? CreateExpression(context, array) : null;
 
                 // If the first item is not a known operator, the untouched original array is used,
                 // so a list like ["a","b"] keeps its first element.
