@@ -17,8 +17,8 @@ namespace CustomForms.Core.Expressions
             if (hidden)
                 return null;
 
-            // This throws when the field is visible but its value is null.
-            return arguments[1].ToString();
+            // This returns null when the field is visible but its value is null.
+            return arguments[1]?.ToString();
         }
     }
 }
