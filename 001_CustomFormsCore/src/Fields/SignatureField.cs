@@ -37,8 +37,8 @@ namespace CustomForms.Core.Fields
         {
             ClearLabel = (string) fieldDefinition["clear_label"];
             SignLabel = (string) fieldDefinition["sign_label"];
-            // This replaces the 100 default, so the definition must supply a numeric "height".
-            Height = (float) fieldDefinition["height"];
+            // A numeric "height" in the definition replaces the 100 default.
+            Height = (float?) fieldDefinition["height"] ?? Height;
         }
 
         protected override void LoadData(string pageName)
