@@ -120,7 +120,8 @@ namespace Ixnovik.Behaviors
         /// </summary>
         public static void OnFade(BindableObject bindable, object oldValue, object newValue)
         {
-            (bindable as Fade).IsFading = (bool)newValue;
+            if (newValue is bool fading)
+                (bindable as Fade).IsFading = fading;
         }
     }
 }
