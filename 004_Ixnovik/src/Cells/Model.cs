@@ -100,10 +100,10 @@ namespace Ixnovik.Cells
         /// </summary>
         protected async Task NavigateTo(Page page) =>
             Device.BeginInvokeOnMainThread(async () =>
-                await ((Xamarin.Forms.Application.Current.MainPage as FlyoutPage)?.Detail as NavigationPage)?.PushAsync(page));
+                await (((Xamarin.Forms.Application.Current.MainPage as FlyoutPage)?.Detail as NavigationPage)?.PushAsync(page) ?? Task.CompletedTask));
 
         protected async Task PopNavigation(bool animation = true) =>
-            await ((Xamarin.Forms.Application.Current.MainPage as FlyoutPage)?.Detail as NavigationPage)?.PopAsync(animation);
+            await (((Xamarin.Forms.Application.Current.MainPage as FlyoutPage)?.Detail as NavigationPage)?.PopAsync(animation) ?? Task.CompletedTask);
 
         protected Task ShowPopup(PopupPage page) =>
             PopupNavigation.Instance.PushAsync(page);
