@@ -150,6 +150,7 @@ namespace Ixnovik.Cells
         /// </summary>
         private void StartTrackingCall()
         {
+            call = null;
             TelephonyManager.StartMonitoring();
             TelephonyManager.InCall += HandleCallStarted;
             TelephonyManager.Hangup += HandleCallEnded;
