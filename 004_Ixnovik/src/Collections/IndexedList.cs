@@ -83,9 +83,9 @@ namespace Ixnovik.Collections
         {
             foreach (var item in Sections)
             {
-                // Start is never greater than End, so this holds only when position equals Start
-                // and Length is 0; every other position falls through to section 0.
-                if (item.Start >= position && item.End <= position)
+                // A position belongs to the section whose range from Start up to End contains it;
+                // positions outside every section fall through to section 0.
+                if (item.Start <= position && position < item.End)
                 {
                     return item.Index;
                 }
