@@ -59,17 +59,17 @@ namespace Ixnovik.Databases
 		/// When no row matches, Get throws InvalidOperationException, so default(T) is returned
 		/// instead.
 		/// </summary>
-		public static Task<T> Get<T>(Expression<Func<T, bool>> expr) where T : IDbModel, new()
+		public static async Task<T> Get<T>(Expression<Func<T, bool>> expr) where T : IDbModel, new()
 		{
 			using (var conn = IxnovikDatabase.GetAsyncConnection())
 			{
 				try
 				{
-					return conn.Get(expr);
+					return await conn.Get(expr);
 				}
 				catch (InvalidOperationException)
 				{
-					return Task.Run(() => default(T));
+					return default(T);
 				}
 			}
 		}
@@ -89,20 +89,20 @@ namespace Ixnovik.Databases
 		/// <summary>
 		/// Uses the caller's connection, so several reads can share one connection.
 		/// </summary>
-		public static Task<T> GetWithChildren<T>(int? pk, IxnovikDatabase conn) where T : new()
+		public static async Task<T> GetWithChildren<T>(int? pk, IxnovikDatabase conn) where T : new()
 		{
 			try
 			{
 				if (pk == null)
 				{
-					return Task.Run(() => default(T));
+					return default(T);
 				}
 
-				return conn.GetWithChildren<T>(pk);
+				return await conn.GetWithChildren<T>(pk);
 			}
 			catch (InvalidOperationException)
 			{
-				return Task.Run(() => default(T));
+				return default(T);
 			}
 		}
 
