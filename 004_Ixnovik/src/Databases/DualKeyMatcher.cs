@@ -29,7 +29,7 @@ namespace Ixnovik.Databases
         }
 
         /// <summary>
-        /// Runs one UPDATE per foreign key column over every row of the table. A row whose GlobalX
+        /// Runs one UPDATE per foreign key column over every row of the table whose GlobalX is set. A row whose GlobalX
         /// matches no row in the foreign table gets NULL in X, because the subquery then yields no
         /// row.
         /// </summary>
@@ -45,6 +45,7 @@ namespace Ixnovik.Databases
                 string sql = $@"
                     UPDATE {model.Name}
                     SET {field.Name} = (SELECT {foreignTable}.Id FROM {foreignTable} WHERE {foreignTable}.{globalPkName} = {model.Name}.Global{field.Name})
+                    WHERE {model.Name}.Global{field.Name} IS NOT NULL
                     ";
 
                 using (IxnovikDatabase conn = IxnovikDatabase.GetAsyncConnection())
