@@ -44,7 +44,7 @@ namespace Ixnovik.Databases.Models
 			LEFT JOIN PhoneCall P
 			ON P.AppointmentId = A.Id
 			LEFT JOIN SendEmail E
-			ON E.AppointmentId = A.d
+			ON E.AppointmentId = A.Id
 
 			WHERE A.Id IN (SELECT ObjectId FROM PublishingMessagesQueue WHERE ObjectClassName = 'Appointment')
 			OR S.Id IN (SELECT ObjectId FROM PublishingMessagesQueue WHERE ObjectClassName = 'Scheduling')
