@@ -99,12 +99,11 @@ namespace Ixnovik.Databases.Models
                 results = (await conn.Query<AppointmentFormData>(result.RawSql, result.Bindings.ToArray())).Cast<AppointmentFormData>().ToList();
             }
 
-            // Each GetDetails call is started here without being awaited, so the returned items
-            // may not have their details loaded yet.
-            results.ForEach(async data =>
+            // Each entry's details are loaded in turn before the list is returned.
+            foreach (var data in results)
             {
                 await data.GetDetails();
-            });
+            }
 
             return results;
         }
