@@ -40,7 +40,7 @@ namespace Ixnovik.Databases.Models
         public bool IsSynchronized {
             get {
                 return AsyncHelper.RunSync(
-                    delegate() { return SyncQueueManager.Instance.IsAwaiting(this);  }
+                    delegate() { return SyncQueueManager.Instance.IsAwaiting(this).ContinueWith(t => !t.Result);  }
                 );
             }
         }
