@@ -285,9 +285,9 @@ namespace Ixnovik.Databases.Models
 
         public Task<int> OpenProposalsCount(User user)
         {
-            // {0} is filled by string.Format with an optional join. The query has no other braces,
-            // so the format call is safe as long as that stays true. The first ? is always the
-            // company Id.
+            // {0} is filled by string.Format with an optional join condition. The query has no other
+            // braces, so the format call is safe as long as that stays true. The first ? is always
+            // the company Id.
             var query = @"
                 select count(P.Id)
                   from proposal P
@@ -303,14 +303,14 @@ namespace Ixnovik.Databases.Models
             var args = new List<object> { this.Id };
             string join = string.Empty;
             // Non-managers count only proposals on opportunities they opened or were invited to
-            // with status 'A'. The two added arguments fill the two ? in the join, in that order.
+            // with status 'A'. The two added arguments fill its two ?, in that order.
             if (!user.IsManager)
             {
                 join += @"
-                    join OpportunityInvite I
-                      on I.OpportunityId = O.Id
-                     and (O.OpenById = ? or (
-                        I.InvitesId = ?
+                     and (O.OpenById = ? or exists (
+                        select 1 from OpportunityInvite I
+                        where I.OpportunityId = O.Id
+                        and I.InvitesId = ?
                         and I.WasDeleted = 0
                         and I.Status = 'A'
                      ))
