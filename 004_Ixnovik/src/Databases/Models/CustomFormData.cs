@@ -56,6 +56,7 @@ namespace Ixnovik.Databases.Models {
 				await SaveMedias(FormData!, medias);
 			}
 			else {
+				DeserializeJson();
 				await base.Save(sync, syncCreate);
 			}
 		}
