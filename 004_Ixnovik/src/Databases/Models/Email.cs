@@ -48,8 +48,8 @@ namespace Ixnovik.Databases.Models {
 		public override int? GlobalObjectId {
 			get {
 				// Reads the first id that is set, so order matters when more than one is set:
-				// address, company, user profile, contact.
-				return GlobalAddressId ?? GlobalCompanyId ?? GlobalUserProfileId ?? GlobalContactId;
+				// contact, user profile, company, address.
+				return GlobalContactId ?? GlobalUserProfileId ?? GlobalCompanyId ?? GlobalAddressId;
 			}
 			set {
 				// An unrecognised or null ContentType drops the value without any change.
@@ -74,7 +74,7 @@ namespace Ixnovik.Databases.Models {
 		public override int? ObjectId {
 			get {
 				// The same precedence as GlobalObjectId, but over the local ids.
-				return AddressId ?? CompanyId ?? UserProfileId ?? ContactId;
+				return ContactId ?? UserProfileId ?? CompanyId ?? AddressId;
 			}
 			set {
 				switch (ContentType) {
@@ -96,7 +96,7 @@ namespace Ixnovik.Databases.Models {
 
 		[Ignore, JsonProperty(Order = 0)] public override string? ContentType {
 			// Each later check overrides an earlier one, so the contact wins over the user
-			// profile, then the company, then the address. Note this order differs from the
+			// profile, then the company, then the address. Note this order matches the
 			// ObjectId precedence.
 			get {
 				if (GlobalAddressId != null || AddressId != null) {
