@@ -215,8 +215,8 @@ namespace Ixnovik.Databases.Models
 		{
 			using (var conn = IxnovikDatabase.GetAsyncConnection ())
 			{
-				// The user and invite test sits in the join condition, not the WHERE, so every
-				// active opportunity of the company is returned whatever the user; TotalProposals
+				// Managers get every active opportunity of the company, other users only those they
+				// opened or hold an accepted, not-deleted invite to; TotalProposals
 				// counts distinct proposal ids, including deleted ones, and sorting is by
 				// uppercased name.
 				return conn.Query<Opportunity> (@"
@@ -226,23 +226,23 @@ namespace Ixnovik.Databases.Models
                     on P.OpportunityId = O.Id
                     left join OpportunityInvite I
                     on I.OpportunityId = O.Id
-                    and (O.OpenById = ? or (
+                    where (? = 1 or O.OpenById = ? or (
 						I.InvitesId = ?
 						and I.WasDeleted = 0
 						and I.Status = 'A'
 					))
-					where O.CompanyId = ?
+					and O.CompanyId = ?
 					and O.IsActive = 1 and O.WasDeleted = 0
                     group by O.Id
 					order by upper(O.Name)
-					 ", user.Id, user.Id, company.Id);
+					 ", user.IsManager, user.Id, user.Id, company.Id);
 			}
 		}
 
 		public async static Task<int> CountBy (Company company, User user)
 		{
 			// This counts every row the query above returns, so it equals the number of active
-			// opportunities of the company.
+			// opportunities of the company that the user may see.
 			return (await GetOpportunitiesFor (company, user)).Cast<Opportunity> ().Count ();
 		}
 
