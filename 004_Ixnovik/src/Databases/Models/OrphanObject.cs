@@ -46,18 +46,25 @@ namespace Ixnovik.Databases.Models
 
 		public async void RequestResync ()
 		{
-			var msg = new JObject ();
-			msg ["message_type"] = "MODEL_RESYNC";
-			msg ["object_id"] = ObjectId;
-			// Throws if the class name has no registered remote model.
-			msg ["model"] = RemoteModelSet.Instance.GetByLocalModelTypeName (ObjectClassName).RemoteModelName;
+			try
+			{
+				var msg = new JObject ();
+				msg ["message_type"] = "MODEL_RESYNC";
+				msg ["object_id"] = ObjectId;
+				// Throws if the class name has no registered remote model.
+				msg ["model"] = RemoteModelSet.Instance.GetByLocalModelTypeName (ObjectClassName).RemoteModelName;
 
-			var am = ArbitraryMessage.FromJson (msg, SyncTopics.UpstreamClient);
+				var am = ArbitraryMessage.FromJson (msg, SyncTopics.UpstreamClient);
 
-			// The message is saved before it is queued, so a row exists once it is in the queue.
-			await Db.Save (am);
+				// The message is saved before it is queued, so a row exists once it is in the queue.
+				await Db.Save (am);
 
-			await SyncQueueManager.Instance.Enqueue (am, true);
+				await SyncQueueManager.Instance.Enqueue (am, true);
+			}
+			catch (Exception ex)
+			{
+				System.Diagnostics.Debug.WriteLine (ex);
+			}
 		}
 
 		public async Task Delete ()
