@@ -189,9 +189,12 @@ namespace Ixnovik.Databases.Models
             // deserialization still succeeds.
             if (string.IsNullOrEmpty(PinCode) || string.IsNullOrEmpty(FullName))
             {
-                // The whole record is converted to a dictionary and sent with the report,
-                // including Key and PinCode.
+                // The record is converted to a dictionary and sent with the report, without
+                // Key, PinCode and Token.
                 var dictionary = this.ToDictionary<string>();
+                dictionary.Remove(nameof(Key));
+                dictionary.Remove(nameof(PinCode));
+                dictionary.Remove(nameof(Token));
                 ExceptionTracker.Track(new UserDataEmptyException(), dictionary);
             }
         }
