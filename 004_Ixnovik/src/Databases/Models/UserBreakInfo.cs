@@ -68,7 +68,7 @@ namespace Ixnovik.Databases.Models
         // Finds a break of the logged in user, if exists.
         public static async Task<bool> IsOnBreak()
         {
-            return await CurrentBreak(AppConfig.GlobalUserId) != null;
+            return await CurrentBreak(AppConfig.User?.Id) != null;
         }
 
         // Counts the total amount of breaks for the user.
