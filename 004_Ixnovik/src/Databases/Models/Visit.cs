@@ -129,7 +129,7 @@ namespace Ixnovik.Databases.Models
                 throw new InvalidOperationException("Rating can be saved only for visits that are already on db.");
 
             using (var conn = IxnovikDatabase.GetAsyncConnection())
-                await conn.Execute("UPDATE Visit SET Rating = ? WHERE LocalId = ?",
+                await conn.Execute("UPDATE Visit SET Rating = ? WHERE Id = ?",
                                     Rating, Id);
         }
 
