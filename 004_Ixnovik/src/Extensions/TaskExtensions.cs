@@ -24,6 +24,11 @@ namespace Ixnovik.Extensions
 					tcs.SetException(arg.Exception.InnerExceptions);
 					return;
 				}
+				if (arg.IsCanceled)
+				{
+					tcs.SetCanceled();
+					return;
+				}
 				
 				T result = arg.Result;
 				tcs.TrySetResult(result as IEnumerable);
