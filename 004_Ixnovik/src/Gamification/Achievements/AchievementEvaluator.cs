@@ -77,7 +77,19 @@ namespace Ixnovik.Gamification.Achievements {
                 UserId = AppConfig.User.Id,
                 UnlockTimestamp = DateTime.Now
             };
-            await unlockedAchievement.Save();
+            try {
+                await unlockedAchievement.Save();
+            }
+            catch (Exception e) {
+                var parameters = new Dictionary<string, string>() {
+                    { nameof(Achievement), Achievement.Id.ToString() },
+                };
+                ExceptionTracker.Track(e, parameters);
+                lock (UnlockLock) {
+                    Unlocked = false;
+                }
+                return;
+            }
 
             // The message is sent only after the save completes; a failing save skips it.
             MessagingCenter.Send(new AchievementUnlockedMessage(this, Achievement), nameof(AchievementUnlockedMessage));
