@@ -35,8 +35,15 @@ namespace Ixnovik.Gamification.Aggregations
                 ClearAggregations();
                 foreach (string code in aggregationCodes)
                 {
-                    // GetAggregation throws for unknown codes, which aborts the rest of the loop.
-                    AggregationBase aggregation = factory.GetAggregation(code);
+                    // GetAggregation throws for unknown codes; such a code is tracked and skipped.
+                    AggregationBase aggregation = null;
+                    try
+                    {
+                        aggregation = factory.GetAggregation(code);
+                    }
+                    catch (KeyNotFoundException)
+                    {
+                    }
                     if (aggregation != null)
                     {
                         Load(aggregation);
