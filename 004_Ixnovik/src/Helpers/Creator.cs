@@ -62,14 +62,17 @@ namespace Ixnovik.Helpers
         }
 
         /// <summary>
-        /// Constructors are tried in reflection order, and the first that runs without throwing
-        /// wins. An exception thrown inside a constructor also moves on to the next one. Gives null
-        /// when none fit, and a delegate is compiled again on every call.
+        /// Constructors taking as many parameters as there are arguments are tried in reflection
+        /// order, and the first that runs without throwing wins. An exception thrown inside a
+        /// constructor also moves on to the next one. Gives null when none fit, and a delegate is
+        /// compiled again on every call.
         /// </summary>
         public static object Create(TypeInfo info, params object[] args)
         {
             foreach (var ctor in info.GetConstructors())
             {
+                if (ctor.GetParameters().Length != (args?.Length ?? 0))
+                    continue;
                 try
                 {
                     return GetActivator(ctor).Invoke(args);
