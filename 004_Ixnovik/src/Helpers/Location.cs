@@ -23,15 +23,15 @@ namespace Ixnovik.Helpers
             double radDestnationLongitude = Math.PI * destLongitude / 180;
 
             // The expanded cosine sum equals cos(lat1)cos(lat2)cos(dLon) + sin(lat1)sin(lat2);
-            // rounding can push it slightly past 1 for near-equal points, and Acos then returns
-            // NaN.
-            double angleFromCoordinate = Math.Acos(
+            // rounding can push it slightly past 1 for near-equal points, so it is clamped to
+            // [-1, 1] before Acos.
+            double angleFromCoordinate = Math.Acos(Math.Min(1.0, Math.Max(-1.0,
                 Math.Cos(radOriginLatitude) * Math.Cos(radDestnationLatitude) *
                 Math.Cos(raOdriginLongitude) * Math.Cos(radDestnationLongitude) +
                 Math.Cos(radOriginLatitude) * Math.Sin(raOdriginLongitude) *
                 Math.Cos(radDestnationLatitude) * Math.Sin(radDestnationLongitude) +
                 Math.Sin(radOriginLatitude) * Math.Sin(radDestnationLatitude)
-            );
+            )));
 
             return EARTH_RADIUS * angleFromCoordinate * 1000;
         }
