@@ -63,7 +63,12 @@ namespace Ixnovik.Helpers {
       BackgroundTask = Task.Factory.StartNew(async delegate {
         try {
           while (!CancellationToken.IsCancellationRequested) {
-            await Check();
+            try {
+              await Check();
+            }
+            catch (Exception e) when (!(e is OperationCanceledException)) {
+              Console.WriteLine("SyncChecker.BackgroundTask [ERROR] unhandled exception: " + e);
+            }
 
             // Reset before Wait so a signal left over from an earlier pass does not skip the
             // delay.
@@ -108,23 +113,25 @@ namespace Ixnovik.Helpers {
     /// </summary>
     async Task Check() {
       var inQueue = await GetInQueue();
-      for (int i = 0; i < source.Count; i++) {
-        var item = source[i];
-        if (inQueue.Contains(item.Id)) {
-          if (!item.IsSyncing) {
-            item.IsSyncing = true;
-            source.RemoveAt(i);
-            source.Insert(i, item);
+      Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
+        for (int i = 0; i < source.Count; i++) {
+          var item = source[i];
+          if (inQueue.Contains(item.Id)) {
+            if (!item.IsSyncing) {
+              item.IsSyncing = true;
+              source.RemoveAt(i);
+              source.Insert(i, item);
+            }
+          }
+          else {
+            if (item.IsSyncing) {
+              item.IsSyncing = false;
+              source.RemoveAt(i);
+              source.Insert(i, item);
+            }
           }
         }
-        else {
-          if (item.IsSyncing) {
-            item.IsSyncing = false;
-            source.RemoveAt(i);
-            source.Insert(i, item);
-          }
-        }
-      }
+      });
     }
 
     public class ObjectIdEntry {
@@ -153,7 +160,11 @@ namespace Ixnovik.Helpers {
 
     public void Dispose() {
       if (CancellationTokenSource != null) {
-        CancellationTokenSource.Cancel();
+        try {
+          CancellationTokenSource.Cancel();
+        }
+        catch (ObjectDisposedException) {
+        }
       } }
   }
 
