@@ -40,7 +40,7 @@ namespace Ixnovik.Jobs
                     Item = await conn.Find<DB.Appointment>(id);
                     // Only an appointment with status "T" is auto-started. Any other status ends
                     // the job quietly.
-                    if (Item.Status != "T") return;
+                    if (Item == null || Item.Status != "T") return;
                     await Item.AutoStart();
                 }
             }
