@@ -85,9 +85,8 @@ namespace Ixnovik.Serializers.Converters
                 }
                 else
                 {
-                    // Any other text has to be a valid JSON literal, such as a number, true or a
-                    // quoted string, otherwise parsing throws.
-                    writer.WriteToken(new JTokenReader(JToken.Parse(text)));
+                    // Any other text is written back as a plain JSON string, as it was read.
+                    writer.WriteValue(text);
                 }
 
                 return;
