@@ -45,6 +45,7 @@ namespace Ixnovik.Serializers.Converters
 
             contract = serializer.ContractResolver.ResolveContract(remoteModel.LocalModel) as JsonObjectContract;
             var key = string.Empty;
+            var written = new Stack<bool>();
 
             while (reader.Read())
             {
@@ -61,7 +62,16 @@ namespace Ixnovik.Serializers.Converters
 
                 // WriteToken copies the current token, so skipping a property name also leaves its
                 // value out of the JSON.
-                if (remoteModel.PropertySerializationRequired(key) || CanWriteProperty(key))
+                bool write;
+                if (reader.TokenType == JsonToken.EndObject || reader.TokenType == JsonToken.EndArray)
+                    write = written.Count > 0 && written.Pop();
+                else
+                    write = remoteModel.PropertySerializationRequired(key) || CanWriteProperty(key);
+
+                if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
+                    written.Push(write);
+
+                if (write)
                 {
                     try
                     {
