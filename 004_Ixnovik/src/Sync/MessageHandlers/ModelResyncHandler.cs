@@ -33,8 +33,7 @@ namespace Ixnovik.Sync.MessageHandlers
         }
 
         /// <summary>
-        /// Errors here are caught, but those from the async void overload after its first await are
-        /// not.
+        /// Errors here are caught; the async void overload catches its own.
         /// </summary>
         internal void Run( JObject request )
         {
@@ -61,16 +60,24 @@ namespace Ixnovik.Sync.MessageHandlers
 
         async void Run(string modelName, int? id)
         {
-            if (String.IsNullOrEmpty(modelName))
+            try
             {
-                throw new MessageHandlerException(BASE_CRASH_MESSAGE, "modelName is required.");
+                if (String.IsNullOrEmpty(modelName))
+                {
+                    throw new MessageHandlerException(BASE_CRASH_MESSAGE, "modelName is required.");
+                }
+                IRemoteModel remoteModel = RemoteModelSet.Instance.GetByRemoteModelName(modelName);
+                if (remoteModel == null)
+                {
+                    throw new MessageHandlerException(BASE_CRASH_MESSAGE, "Invalid model name.");
+                }
+                await Process(remoteModel, id );
             }
-            IRemoteModel remoteModel = RemoteModelSet.Instance.GetByRemoteModelName(modelName);
-            if (remoteModel == null)
+            catch (Exception error)
             {
-                throw new MessageHandlerException(BASE_CRASH_MESSAGE, "Invalid model name.");
+                ExceptionTracker.Track(error);
+                Console.WriteLine(error);
             }
-            await Process(remoteModel, id );
         }
 
         /// <summary>
