@@ -33,7 +33,12 @@ namespace Ixnovik.Sync.MessageHandlers
             AsyncHelper.RunSync(() => HandleAsync(sender, message));
         }
 
-        public async Task HandleAsync(MqttSyncClient sender, CommandReceivedMessage message)
+        public Task HandleAsync(MqttSyncClient sender, CommandReceivedMessage message)
+        {
+            return HandleAsync(sender, message, false);
+        }
+
+        private async Task HandleAsync(MqttSyncClient sender, CommandReceivedMessage message, bool rethrow)
         {
             string actionType = message.Data.Value<string>("action");
 
@@ -141,6 +146,12 @@ namespace Ixnovik.Sync.MessageHandlers
                 if (actionType == EDIT_ACTION)
                 {
                     EventTracker.Track("Model save error", $"Objeto do modelo {modelName} não foi salvo.");
+                }
+
+                if (rethrow)
+                {
+                    transaction?.Finish();
+                    throw;
                 }
             }
 
@@ -278,11 +289,11 @@ namespace Ixnovik.Sync.MessageHandlers
                     // Each orphan is replayed through the full handler with no sender and no
                     // topic. It is deleted only if replay does not throw; otherwise it is kept for
                     // a later check.
-                    this.Handle(null, new CommandReceivedMessage
+                    await this.HandleAsync(null, new CommandReceivedMessage
                     {
                         RawMessage = orphan.RawMessage,
                         Data = JObject.Parse(orphan.RawMessage)
-                    });
+                    }, true);
 
                     await orphan.Delete();
 
