@@ -194,6 +194,7 @@ namespace Ixnovik.Sync
                     else
                     {
                         WarnUserDataNotLoaded();
+                        Task.Delay(SyncWait).Wait();
                     }
                 }
                 catch (MqttConnectException e)
@@ -292,8 +293,8 @@ namespace Ixnovik.Sync
                 catch (Exception e) when (!(e is MqttConnectException))
                 {
                     Status = MqttSyncStatus.Disconnected;
-                    Console.WriteLine("MqttSyncClient.RunMqttConnection [debug] error");
-                    ExceptionTracker.Track(e);
+                    Console.WriteLine("MqttSyncClient.RunMqttConnection [debug] error " + e.Message);
+                    throw;
                 }
                 finally
                 {
@@ -564,6 +565,7 @@ namespace Ixnovik.Sync
         private void WarnUserDataNotLoaded()
         {
             var userInfo = CurrentUserInfo;
+            CurrentUserInfo = null;
             Console.WriteLine("MqttSyncClient - User data not loaded!!!");
             Console.WriteLine("                 AccountId: {0}", userInfo.AccountId == null ? "EMPTY" : "OK");
             Console.WriteLine("                 UserId:    {0}", userInfo.UserId == null ? "EMPTY" : "OK");
