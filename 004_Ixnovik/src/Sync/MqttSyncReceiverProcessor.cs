@@ -85,6 +85,7 @@ namespace Ixnovik.Sync
 					if (pendingMessagesCount > 0)
 					{
 						await ProcessIncomingItems(pendingMessagesCount);
+						_messagesCount = 0;
 					}
 					else
 					{
