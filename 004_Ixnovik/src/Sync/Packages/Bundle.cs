@@ -87,6 +87,9 @@ namespace Ixnovik.Sync.Packages {
                         // A bad line is logged and skipped, and the import continues with the next
                         // line.
                         Console.WriteLine ("Bundle.Process [ERROR] " + e.ToString ());
+                        if (Batch != null && Batch.FlushFailed) {
+                            throw;
+                        }
                     }
                 }
 
@@ -188,6 +191,8 @@ namespace Ixnovik.Sync.Packages {
 
             public int TotalReceived { get; private set; }
 
+            internal bool FlushFailed { get; private set; }
+
             internal BatchConvertInsert (IRemoteModel remoteModel, int maxInMemoryItems = 1000) {
                 this.MaxInMemoryItems = maxInMemoryItems;
                 this.Items = new List<object[]> ();
@@ -216,6 +221,7 @@ namespace Ixnovik.Sync.Packages {
                 if (this.Items.Count == 0) {
                     return;
                 }
+                this.FlushFailed = true;
 
                 using (var conn = IxnovikDatabase.GetAsyncConnection ()) {
                     await conn.RunInTransactionAsync (c => {
@@ -240,6 +246,7 @@ namespace Ixnovik.Sync.Packages {
                 // Cleared only after a successful commit. A failed flush leaves the rows buffered
                 // and throws.
                 this.Items.Clear ();
+                this.FlushFailed = false;
             }
         }
     }
