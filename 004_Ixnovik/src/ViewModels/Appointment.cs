@@ -81,9 +81,8 @@ namespace Ixnovik.ViewModels
             {
                 DateTime? beginning = Item.BeginningScheduling?.Beginning ??
                                       Item.Visit?.SchedulingStart;
-                // With no beginning date this formats a null format string, so the call throws
-                // rather than returning empty text.
-                return string.Format(beginning?.ToString(AppResources.SchedulingLongDateFormat));
+                // With no beginning date this returns empty text.
+                return string.Format(beginning?.ToString(AppResources.SchedulingLongDateFormat) ?? string.Empty);
             }
         }
 
@@ -527,6 +526,8 @@ namespace Ixnovik.ViewModels
 
             page.BindingContext.ShowProgress = true;
 
+            var completed = new TaskCompletionSource<bool>();
+
             using (var webClient = new WebClient())
             {
                 webClient.DownloadProgressChanged += (sender, e) =>
@@ -537,15 +538,29 @@ namespace Ixnovik.ViewModels
                 webClient.DownloadFileCompleted += async (sender, e) =>
                 {
                     await CloseModal();
+
+                    // A failed or cancelled download leaves no file behind, so the next tap tries
+                    // again.
+                    if (e.Error != null || e.Cancelled)
+                    {
+                        File.Delete(fileName);
+                        completed.SetException(e.Error ?? new OperationCanceledException());
+                    }
+                    else
+                    {
+                        completed.SetResult(true);
+                    }
                 };
 
                 // The download runs in the background; progress and completion are reported
                 // through the events, and the completion handler closes the modal.
                 webClient.DownloadFileAsync(new Uri(Item.Visit.Attachment), fileName);
 
-                // Awaiting the modal keeps the client alive until the download ends; errors
-                // reported only in the completion event are not raised here.
                 await ShowModal(page);
+
+                // Awaiting the completion keeps the client alive until the download ends, and
+                // raises its error here.
+                await completed.Task;
             }
         }
 
