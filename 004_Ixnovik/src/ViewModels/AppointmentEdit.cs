@@ -338,7 +338,7 @@ namespace Ixnovik.ViewModels {
 
             var tags = Item.Company.TagAttributions.Select(tagAttribution => tagAttribution.Tag.Value).ToList();
             var lockedForms = new HashSet<string>();
-            foreach (JObject rule in FormsRules) {
+            foreach (JObject rule in FormsRules ?? new JArray()) {
                 var ruleTag = rule.SelectToken("$.tag").ToString();
                 if (!tags.Contains(ruleTag)) continue;
                 var excludeForms = rule.SelectToken("$.exclude_forms") as JArray;
