@@ -137,8 +137,8 @@ namespace Ixnovik.ViewModels
 
                 // The two continuations are exclusive: ItemsLoaded only on success, OnError only
                 // on a fault, so cancellation runs neither and IsLoading stays true.
-                displayTask.ContinueWith(ItemsLoaded, TaskContinuationOptions.OnlyOnRanToCompletion);
-                displayTask.ContinueWith(OnError, TaskContinuationOptions.OnlyOnFaulted);
+                displayTask.ContinueWith(t => Device.BeginInvokeOnMainThread(() => ItemsLoaded(t)), TaskContinuationOptions.OnlyOnRanToCompletion);
+                displayTask.ContinueWith(t => Device.BeginInvokeOnMainThread(() => OnError(t)), TaskContinuationOptions.OnlyOnFaulted);
 
                 // A fault is rethrown by this await and swallowed below; the OnError continuation
                 // has already been scheduled to reset the flags.
@@ -188,9 +188,18 @@ namespace Ixnovik.ViewModels
         {
             PreExecute();
 
-            // SearchItems is passed without being awaited, so ItemsLoaded reads task.Result and
-            // blocks this thread until the search completes.
-            ItemsLoaded(SearchItems());
+            // SearchItems is awaited before ItemsLoaded reads task.Result; a failed search resets
+            // the flags through OnError.
+            var searchTask = SearchItems();
+            try
+            {
+                await searchTask;
+                ItemsLoaded(searchTask);
+            }
+            catch
+            {
+                OnError(searchTask);
+            }
         }
 
         protected virtual async Task<IEnumerable> SearchItems()
