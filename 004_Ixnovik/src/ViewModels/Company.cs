@@ -211,6 +211,7 @@ namespace Ixnovik.ViewModels
 		private async void OnCompanySaved (string database, Databases.Models.Messages.Model arg)
 		{
 			var company = arg.Item as Databases.Models.Company;
+			if (!company.Id.Equals(Item.Id)) return;
 			Item = company;
 			OnPropertyChanged("BrandName");
 			OnPropertyChanged("Description");
