@@ -192,20 +192,21 @@ namespace Ixnovik.ViewModels
         }
 
         /// <summary>
-        /// Diagnostics upload; uploadSuccessful stays null on cancel or error, which the finally
-        /// block reports as failure.
+        /// Diagnostics upload; uploadSuccessful stays null on error, which the finally
+        /// block reports as failure. A cancel shows nothing.
         /// </summary>
         private async void DoSendDiagnostics()
         {
             bool? uploadSuccessful = null;
+            bool confirmed = false;
             try
             {
-                var confirmed = await Application.Current.MainPage.DisplayAlert(
+                confirmed = await Application.Current.MainPage.DisplayAlert(
                 AppResources.DialogTitleWarning, AppResources.ConfirmationAlert,
                 AppResources.Yes, AppResources.No);
 
-                // This return still runs the finally block, so a cancel shows the failure alert
-                // and calls CloseModal although no modal was opened.
+                // This return still runs the finally block, which skips the alert and CloseModal
+                // on a cancel.
                 if (!confirmed)
                     return;
 
@@ -237,10 +238,13 @@ namespace Ixnovik.ViewModels
             }
             finally
             {
-                string alertMessage = (uploadSuccessful == true ? AppResources.DiagnosticsSent : AppResources.DiagnosticsFailed);
+                if (confirmed)
+                {
+                    string alertMessage = (uploadSuccessful == true ? AppResources.DiagnosticsSent : AppResources.DiagnosticsFailed);
 
-                await ShowAlert("", alertMessage);
-                await CloseModal();
+                    await ShowAlert("", alertMessage);
+                    await CloseModal();
+                }
             }
         }
 
