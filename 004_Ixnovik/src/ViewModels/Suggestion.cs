@@ -106,6 +106,12 @@ namespace Ixnovik.ViewModels
 		 
 		async void DoAccept()
 		{
+			// Forms are still loading; nothing can be accepted yet.
+			if (Forms == null)
+			{
+				return;
+			}
+
 			// When forms exist one must be chosen; with none available a null form is passed on.
 			if (Forms.Count() > 0 && Form == null)
 			{
