@@ -29,6 +29,7 @@ namespace Android.Views
         public Context Context { get; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public bool Focusable { get; set; } = true;
+        public bool FocusableInTouchMode { get; set; } = true;
         public Drawable Background { get; set; }
 
         public void SetPadding(int left, int top, int right, int bottom) { }

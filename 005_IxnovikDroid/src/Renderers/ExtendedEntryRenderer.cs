@@ -75,6 +75,7 @@ namespace Ixnovik.Droid.Renderers
             // Making the field non-focusable blocks typing but keeps click events, so OnClick
             // still fires.
             Control.Focusable = !Element.ReadOnly;
+            Control.FocusableInTouchMode = !Element.ReadOnly;
         }
     }
 }
