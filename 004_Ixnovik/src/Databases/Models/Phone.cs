@@ -89,21 +89,21 @@ namespace Ixnovik.Databases.Models
 		public User UserProfile { get; set; }
 
 		/// <summary>
-		/// The getter checks address, then company, then user profile, then contact, and the first
+		/// The getter checks contact, then user profile, then company, then address, and the first
 		/// non-null wins; the setter writes only the field chosen by ContentType and does nothing
 		/// for an unknown type.
 		/// </summary>
 		[Ignore]
 		public override int? GlobalObjectId {
 			get {
-				if (GlobalAddressId != null) {
-					return GlobalAddressId;
-				} else if (GlobalCompanyId != null) {
-					return GlobalCompanyId;
+				if (GlobalContactId != null) {
+					return GlobalContactId;
 				} else if (GlobalUserProfileId != null) {
 					return GlobalUserProfileId;
+				} else if (GlobalCompanyId != null) {
+					return GlobalCompanyId;
 				} else {
-					return GlobalContactId;
+					return GlobalAddressId;
 				}
 			}
 
@@ -132,14 +132,14 @@ namespace Ixnovik.Databases.Models
 		[JsonIgnore]
 		public override int? ObjectId {
 			get {
-				if (AddressId != null) {
-					return AddressId;
-				} else if (CompanyId != null) {
-					return CompanyId;
+				if (ContactId != null) {
+					return ContactId;
 				} else if (UserProfileId != null) {
 					return UserProfileId;
+				} else if (CompanyId != null) {
+					return CompanyId;
 				} else {
-					return ContactId;
+					return AddressId;
 				}
 			}
 			set {
@@ -162,9 +162,7 @@ namespace Ixnovik.Databases.Models
 
 		/// <summary>
 		/// Later checks overwrite earlier ones, so contact wins over user profile, company and
-		/// address, which is the reverse of the ObjectId order. A phone with both a company and a
-		/// contact reports a contact type but a company id. With no ids set, the last stored value
-		/// is returned.
+		/// address, the same order as ObjectId. With no ids set, the last stored value is returned.
 		/// </summary>
 		[Ignore]
 		[JsonProperty(Order = 0)]
