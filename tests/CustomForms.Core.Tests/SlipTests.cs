@@ -42,6 +42,23 @@ namespace CustomForms.Core.Tests
         }
 
         [Fact]
+        public void EmptyListsValuesAndMissingHeightsKeepTheFormWorking()
+        {
+            var workflow = Start(Form("\"#start\":\"#p1\",\"p1\":\"end\"", "\"p1\":{\"fields\":[" +
+                "{\"type\":\"signature\",\"name\":\"sign\"}," +
+                "{\"type\":\"text\",\"name\":\"note\"}," +
+                "{\"type\":\"boolean\",\"name\":\"in_none\",\"value\":[\"in\",\"$p1.note\",[]]}," +
+                "{\"type\":\"text\",\"name\":\"copy\",\"value\":[\"val\",false,\"$p1.note\"]}]}"));
+
+            Set(workflow, "note", "x");
+            Set(workflow, "note", null);
+
+            Assert.Equal(100f, ((SignatureField)Field(workflow, "sign")).Height);
+            Assert.Equal(false, Field(workflow, "in_none").Value);
+            Assert.Null(Field(workflow, "copy").Value);
+        }
+
+        [Fact]
         public void NavigationFollowsTheWalkedPath()
         {
             // back and branching elsewhere: the state is the path walked
