@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -163,7 +164,7 @@ namespace Ixnovik.Tests
         }
 
         /// <summary>A seed appointment of tomorrow: its schedule, briefing, address pin and attachment, which downloads
-        /// (the progress as a fraction) and opens in the phone's launcher.</summary>
+        /// (the progress as a fraction) and opens in the phone's launcher, or fails with an alert.</summary>
         [Fact]
         public async Task AttachmentDownloadsAndOpens()
         {
@@ -187,6 +188,18 @@ namespace Ixnovik.Tests
                 app.Screen.App.ModalPushed -= Watch;
             }
             Assert.InRange(progress, 0, 1);
+
+            // a download that fails: an alert, and no file opened or kept for the next tap
+            var cached = Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, $"{appointment.Id}.pdf");
+            File.Delete(cached);
+            int opened = Phone.Notes.Count(n => n.Contains("open file"));
+            var visit = ((ViewModels.Appointment)app.Screen.TopPage.BindingContext).Item.Visit;
+            visit.Attachment = visit.Attachment.Replace("/media/", "/media/gone/");
+            await app.Do("tap catalogue-mercado.txt");
+            await AppFixture.Until(() => app.AlertOpen, "the download's error");
+            Assert.False(File.Exists(cached));
+            Assert.Equal(opened, Phone.Notes.Count(n => n.Contains("open file")));
+            await app.Do("back");
         }
 
         /// <summary>

@@ -58,6 +58,13 @@ namespace Ixnovik.Tests
                 await Shows(text);
             await app.Do("tap Contacts");
             await Shows("Eva Santos | Buyer");
+
+            // another company saved while the page is hidden leaves it on its own company
+            await (await Db.Get<Company>(c => c.BrandName == "Padaria Central")).Save(sync: false);
+            await PhoneStandIn.UiThread.WhenIdle();
+            await app.Do("tap Mercado Azul");
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.CompanyDetail, "the company's tab again");
+            Assert.Equal("Mercado Azul", Model<ViewModels.Company>().Item.BrandName);
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace Ixnovik.Tests
             return company;
         }
 
-        /// <summary>Settings: the connection, the fingerprint opt-in, reconnect, e-mail support and the diagnostics upload.</summary>
+        /// <summary>Settings: the connection, the fingerprint opt-in, reconnect, e-mail support and the diagnostics upload (or not).</summary>
         [Fact]
         public async Task SettingsShowTheConnectionAndRunTheirTools()
         {
@@ -71,6 +71,12 @@ namespace Ixnovik.Tests
             int mails = Phone.Notes.Count(n => n.Contains("mailto:support@helpdesk.example"));
             await app.Do("tap E-mail support");
             Assert.Equal(mails + 1, Phone.Notes.Count(n => n.Contains("mailto:support@helpdesk.example")));
+
+            // declined: nothing is sent and nothing is reported
+            await app.Do("tap Send diagnostics");
+            await app.Do("tap No");
+            Assert.False(app.AlertOpen);
+            Assert.True(app.Screen.TopPage is Pages.Settings);
 
             await app.Do("tap Send diagnostics");
             await app.Do("tap Yes");
