@@ -237,7 +237,7 @@ namespace Ixnovik.Tests
             await AppFixture.Until(() => app.Screen.TopPage is Pages.Login && !AppConfig.IsLoggedIn, "the sign-in page");
         }
 
-        /// <summary>A company saved elsewhere arrives and shows in the company picker.</summary>
+        /// <summary>A company saved elsewhere arrives and shows in the company picker; so do its opportunity and proposal.</summary>
         [Fact]
         public async Task RecordSavedElsewhereArrivesAndShows()
         {
@@ -251,6 +251,13 @@ namespace Ixnovik.Tests
             await app.Do("tap Select a company");
             await AppFixture.Until(() => app.Screen.Render().Contains("- " + name), "the company in the picker");
             await app.EnsureHome();
+
+            // an opportunity ana opened, with no invites, counts its open proposal for her
+            var company = (await Company.GetAllActive()).Cast<Company>().Single(c => c.BrandName == name);
+            var opportunity = await SaveElsewhere("crm.opportunity", new { account = 5, name = "Shelves", description = "", company = company.GlobalId,
+                open_by = 3, status = "O", is_active = true, created_at = DateTime.Now.ToString("s") });
+            await SaveElsewhere("crm.proposal", new { account = 5, opportunity, open_by = 3, status = "O", value = 100, created_at = DateTime.Now.ToString("s") });
+            await AppFixture.Until(async () => await company.OpenProposalsCount(AppConfig.User) == 1, "the open proposal");
         }
 
         /// <summary>The periodic job (started by the app through Shiny) sends the keepalive with the device's data.</summary>
