@@ -11,7 +11,7 @@ using Appointment = Ixnovik.Databases.Models.Appointment;
 
 namespace Ixnovik.Tests
 {
-    /// <summary>Appointments, check-in, the visit report and breaks (issue 8), from Home through the app's pages.</summary>
+    /// <summary>Appointments, check-in, the visit report and breaks, from Home through the app's pages.</summary>
     [Collection("App")]
     public class AppointmentTests
     {

@@ -7,7 +7,7 @@ using Ixnovik.Databases.Models;
 
 namespace Ixnovik.Tests
 {
-    /// <summary>Companies, contacts, addresses and calls (issue 9), from Home through the app's pages.</summary>
+    /// <summary>Companies, contacts, addresses and calls, from Home through the app's pages.</summary>
     [Collection("App")]
     public class CompanyTests
     {

@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace Ixnovik.Tests
 {
-    /// <summary>Suggestions, refused reports, the activity feed and the map (issue 10), from Home's menu.</summary>
+    /// <summary>Suggestions, refused reports, the activity feed and the map, from Home's menu.</summary>
     [Collection("App")]
     public class FeedTests
     {

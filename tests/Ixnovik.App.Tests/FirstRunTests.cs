@@ -7,7 +7,7 @@ using Ixnovik.Databases.Models;
 
 namespace Ixnovik.Tests
 {
-    /// <summary>The first run (issue 7): sign in, the initial download, the PIN gate, Home's menu, the first records.</summary>
+    /// <summary>The first run: sign in, the initial download, the PIN gate, Home's menu, the first records.</summary>
     [Collection("App")]
     public class FirstRunTests
     {

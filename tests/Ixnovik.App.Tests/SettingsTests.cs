@@ -14,7 +14,7 @@ using Xamarin.Forms;
 
 namespace Ixnovik.Tests
 {
-    /// <summary>Issue 11: settings, the sync queue, support, the server's commands, background work and achievements.</summary>
+    /// <summary>Settings, the sync queue, support, the server's commands, background work and achievements.</summary>
     [Collection("App")]
     public class SettingsTests
     {
