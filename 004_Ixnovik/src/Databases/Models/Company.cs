@@ -301,12 +301,12 @@ namespace Ixnovik.Databases.Models
             ";
 
             var args = new List<object> { this.Id };
-            string join = string.Empty;
+            string condition = string.Empty;
             // Non-managers count only proposals on opportunities they opened or were invited to
             // with status 'A'. The two added arguments fill its two ?, in that order.
             if (!user.IsManager)
             {
-                join += @"
+                condition += @"
                      and (O.OpenById = ? or exists (
                         select 1 from OpportunityInvite I
                         where I.OpportunityId = O.Id
@@ -319,7 +319,7 @@ namespace Ixnovik.Databases.Models
                 args.Add(user.Id);
             }
 
-            query = string.Format(query, join);
+            query = string.Format(query, condition);
             using (var conn = IxnovikDatabase.GetAsyncConnection())
             {
                 return conn.ExecuteScalar<int>(query, args.ToArray());
