@@ -17,20 +17,20 @@ namespace Ixnovik.Helpers
         public static double DistanceTo(double originLatitude, double destLatitude, double originLongitude, double destLongitude)
         {
             double radOriginLatitude = Math.PI * originLatitude / 180;
-            double raOdriginLongitude = Math.PI * originLongitude / 180;
+            double radOriginLongitude = Math.PI * originLongitude / 180;
 
-            double radDestnationLatitude = Math.PI * destLatitude / 180;
-            double radDestnationLongitude = Math.PI * destLongitude / 180;
+            double radDestinationLatitude = Math.PI * destLatitude / 180;
+            double radDestinationLongitude = Math.PI * destLongitude / 180;
 
             // The expanded cosine sum equals cos(lat1)cos(lat2)cos(dLon) + sin(lat1)sin(lat2);
             // rounding can push it slightly past 1 for near-equal points, so it is clamped to
             // [-1, 1] before Acos.
             double angleFromCoordinate = Math.Acos(Math.Min(1.0, Math.Max(-1.0,
-                Math.Cos(radOriginLatitude) * Math.Cos(radDestnationLatitude) *
-                Math.Cos(raOdriginLongitude) * Math.Cos(radDestnationLongitude) +
-                Math.Cos(radOriginLatitude) * Math.Sin(raOdriginLongitude) *
-                Math.Cos(radDestnationLatitude) * Math.Sin(radDestnationLongitude) +
-                Math.Sin(radOriginLatitude) * Math.Sin(radDestnationLatitude)
+                Math.Cos(radOriginLatitude) * Math.Cos(radDestinationLatitude) *
+                Math.Cos(radOriginLongitude) * Math.Cos(radDestinationLongitude) +
+                Math.Cos(radOriginLatitude) * Math.Sin(radOriginLongitude) *
+                Math.Cos(radDestinationLatitude) * Math.Sin(radDestinationLongitude) +
+                Math.Sin(radOriginLatitude) * Math.Sin(radDestinationLatitude)
             )));
 
             return EARTH_RADIUS * angleFromCoordinate * 1000;
