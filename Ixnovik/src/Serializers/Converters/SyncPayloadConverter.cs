@@ -219,7 +219,7 @@ namespace Ixnovik.Serializers.Converters
 
         private void WriteValue(string propertyName, object value)
         {
-            if (value == null || value == null)
+            if (value == null)
                 return;
 
             // Only properties known to the local model's contract are set; any others are still
