@@ -52,10 +52,11 @@ namespace Ixnovik.Databases {
         {
             string databasePath = Path.Combine(await FileManager.GetDatabaseFolder(), DATABASE_FILENAME);
             // The lock makes the null check and the assignment a single step, so concurrent first
-            // calls open only one connection.
+            // calls open only one connection. Without FullMutex the connection runs each call under
+            // its own lock, so an insert reads back its own row id even while other threads write.
             lock (connectionLock)
             {
-                _asyncconnection = _asyncconnection ?? new SQLiteAsyncConnection(databasePath);
+                _asyncconnection = _asyncconnection ?? new SQLiteAsyncConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             }
         }
 
