@@ -82,7 +82,7 @@ namespace Ixnovik.ViewModels
                 DateTime? beginning = Item.BeginningScheduling?.Beginning ??
                                       Item.Visit?.SchedulingStart;
                 // With no beginning date this returns empty text.
-                return string.Format(beginning?.ToString(AppResources.SchedulingLongDateFormat) ?? string.Empty);
+                return beginning?.ToString(AppResources.SchedulingLongDateFormat) ?? string.Empty;
             }
         }
 
