@@ -19,37 +19,37 @@ namespace Ixnovik
         public static int AppointmentAutoStartDistance
         {
             get => ForceToInt("appointment_auto_start_distance", 100);
-            set => Preferences.Set("appointment_auto_start_distance", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("appointment_auto_start_distance", value);
         }
         public static int AppointmentAutoStopDistance
         {
             get => ForceToInt("appointment_auto_stop_distance", 2000);
-            set => Preferences.Set("appointment_auto_stop_distance", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("appointment_auto_stop_distance", value);
         }
         public static int EnterOfficeDistance
         {
             get => ForceToInt("enter_office_distance", 100);
-            set => Preferences.Set("enter_office_distance", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("enter_office_distance", value);
         }
         public static int QuitOfficeDistance
         {
             get => ForceToInt("quit_office_distance", 100);
-            set => Preferences.Set("quit_office_distance", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("quit_office_distance", value);
         }
         public static int KeepAliveDefaultPeriod
         {
             get => ForceToInt("keepalive_default_period", 15);
-            set => Preferences.Set("keepalive_default_period", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("keepalive_default_period", value);
         }
         public static int KeepAliveShortPeriod
         {
             get => ForceToInt("keepalive_short_period", 5);
-            set => Preferences.Set("keepalive_short_period", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("keepalive_short_period", value);
         }
         public static int KeepAliveLongPeriod
         {
             get => ForceToInt("keepalive_long_period", 120);
-            set => Preferences.Set("keepalive_long_period", value.ToString(), SETTINGS_RECEIVED_FROM_SERVER);
+            set => ChangeSetting("keepalive_long_period", value);
         }
 
         /// <summary>
