@@ -29,9 +29,9 @@ namespace Ixnovik.Databases
         }
 
         /// <summary>
-        /// Runs one UPDATE per foreign key column over every row of the table whose GlobalX is set. A row whose GlobalX
-        /// matches no row in the foreign table gets NULL in X, because the subquery then yields no
-        /// row.
+        /// Runs one UPDATE per foreign key column over every row of the table whose GlobalX is set.
+        /// A row whose GlobalX matches no row in the foreign table gets NULL in X, because the
+        /// subquery then yields no row.
         /// </summary>
         private static async Task PairForeignKeys(Type model)
         {
