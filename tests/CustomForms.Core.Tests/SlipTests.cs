@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using CustomForms.Core.Expressions;
 using CustomForms.Core.Extensions;
@@ -26,10 +29,13 @@ namespace CustomForms.Core.Tests
                 "{\"type\":\"boolean\",\"name\":\"is_one\",\"value\":[\"eq\",\"$p1.n\",1]}," +
                 "{\"type\":\"boolean\",\"name\":\"in_list\",\"value\":[\"in\",\"$p1.n\",[1,2]]}," +
                 "{\"type\":\"multiple-choice\",\"name\":\"city\",\"options_data\":[\"lookup\",\"$p1.n\",\"id\",\"cities\",\"name\"]}," +
-                "{\"type\":\"text\",\"name\":\"code\",\"readonly\":[\"eq\",\"@value\",\"locked\"]}]}", "{\"p1\":{\"n\":1}}"));
+                "{\"type\":\"text\",\"name\":\"code\",\"readonly\":[\"eq\",\"@value\",\"locked\"]}," +
+                "{\"type\":\"integer\",\"name\":\"values\"}," +
+                "{\"type\":\"boolean\",\"name\":\"two_values\",\"value\":[\"eq\",\"$p1.values\",2]}]}", "{\"p1\":{\"n\":1,\"values\":2}}"));
             Set(workflow, "code", "locked");
 
             Assert.Equal(true, Field(workflow, "is_one").Value);
+            Assert.Equal(true, Field(workflow, "two_values").Value);
             Assert.Equal(true, Field(workflow, "in_list").Value);
             Assert.Equal(new object[] { "Lisboa" }, ((BaseChoiceField)Field(workflow, "city")).Values);
             Assert.True(Field(workflow, "code").IsReadOnly);
@@ -57,6 +63,29 @@ namespace CustomForms.Core.Tests
             Assert.Equal(false, Field(workflow, "in_none").Value);
             Assert.Null(Field(workflow, "copy").Value);
         }
+
+        private const string Timer = "\"p1\":{\"fields\":[{\"type\":\"timer\",\"name\":\"time\",\"interval\":10,\"label-format\":\"{0}\"}]}";
+
+        [Fact]
+        public async Task TimerTicksAndStopsWithItsForm()
+        {
+            var shown = (TimerField)Field(Start(Form("\"#start\":\"#p1\",\"p1\":\"end\"", Timer)), "time");
+            await Task.Delay(100);
+            Assert.True(shown.Value.Value<DateTime>(TimerField.TIMER) > DateTime.MinValue);
+
+            // a form that nothing holds any more lets its timer go
+            var timer = StartedTimer();
+            for (var i = 0; i < 10 && timer.IsAlive; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Thread.Sleep(50);
+            }
+            Assert.False(timer.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference StartedTimer() => new WeakReference(Field(Start(Form("\"#start\":\"#p1\",\"p1\":\"end\"", Timer)), "time"));
 
         [Fact]
         public void NavigationFollowsTheWalkedPath()

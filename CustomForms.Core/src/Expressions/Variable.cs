@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace CustomForms.Core.Expressions
@@ -38,19 +39,19 @@ namespace CustomForms.Core.Expressions
             else if (prefix.Equals(FieldPrefix))
             {
                 Type = VarType.Field;
-                // Every ".value" is removed from field paths, for example "$a.value.b" becomes
-                // "$a.b". Splitting and joining on the separator leaves the text unchanged.
-                tokenValue = string.Join(PathSeparator.ToString(), tokenValue.Replace(".value", "").Split(PathSeparator));
+                // Every path segment named "value" is removed from field paths, for example
+                // "$a.value.b" becomes "$a.b"; a segment such as "values" is kept whole.
+                tokenValue = string.Join(PathSeparator.ToString(), tokenValue.Split(PathSeparator).Where(part => part != "value"));
             }
             else if (prefix.Equals(RelativeFieldPrefix))
             {
                 Type = VarType.RelativeField;
-                tokenValue = string.Join(PathSeparator.ToString(), tokenValue.Replace(".value", "").Split(PathSeparator));
+                tokenValue = string.Join(PathSeparator.ToString(), tokenValue.Split(PathSeparator).Where(part => part != "value"));
             }
             else if (prefix.Equals(PagePrefix))
             {
                 Type = VarType.Page;
-                tokenValue = string.Join(PathSeparator.ToString(), tokenValue.Replace(".value", "").Split(PathSeparator));
+                tokenValue = string.Join(PathSeparator.ToString(), tokenValue.Split(PathSeparator).Where(part => part != "value"));
             }
             else if (prefix.Equals(ContextPrefix))
             {

@@ -54,7 +54,7 @@ namespace CustomForms.Core.Fields
             // LabelFormat is a composite format that receives the elapsed TimeSpan as {0}.
             Label = string.Format(LabelFormat, timer);
             if (!stopped)
-                StartTimer();
+                StartTimer(new WeakReference<TimerField>(this), cancelationToken.Token);
         }
 
         /// <summary>
@@ -67,27 +67,32 @@ namespace CustomForms.Core.Fields
 
         /// <summary>
         /// Each tick adds exactly Interval milliseconds instead of reading the clock, so scheduling
-        /// delays are not counted.
+        /// delays are not counted. The loop holds the field only weakly while it waits, so a field
+        /// that nothing else holds is finalized, which cancels the loop.
         /// </summary>
-        private async void StartTimer()
+        private static async void StartTimer(WeakReference<TimerField> reference, CancellationToken token)
         {
-            while (!cancelationToken.IsCancellationRequested)
+            TimerField field = null;
+            while (!token.IsCancellationRequested && reference.TryGetTarget(out field))
             {
+                var interval = field.Interval;
+                field = null;
                 try
                 {
                     // On cancellation the catch falls through, so one more Interval is added
                     // before the loop condition ends it.
-                    await Task.Delay(Interval, cancelationToken.Token);
+                    await Task.Delay(interval, token);
                 }
                 catch (TaskCanceledException ex)
                 {
                     ExceptionTracker.Track(ex);
                 }
-                UpdateTimer();
-                Label = string.Format(LabelFormat, timer);
+                if (!reference.TryGetTarget(out field)) return;
+                field.UpdateTimer();
+                field.Label = string.Format(field.LabelFormat, field.timer);
             }
             // Persists the final elapsed time once ticking ends.
-            SetValue();
+            field?.SetValue();
         }
 
         /// <summary>
