@@ -76,23 +76,25 @@ namespace CustomForms.Core.Tests
             item.Fields[0].UpdateValue("2", Actor.Element);
             item.Fields[1].UpdateValue("2.5", Actor.Element);
 
-            Assert.Equal(13f, Field(workflow, "plus").Value);
+            Assert.Equal(13d, Field(workflow, "plus").Value);
             Assert.Equal("big", Field(workflow, "size").Value);
             Assert.Equal(new object[] { "Lisboa", "Sintra" }, ((BaseChoiceField)Field(workflow, "names")).Values);
             Assert.Equal(new object[] { "L", "P" }, ((BaseChoiceField)Field(workflow, "ufs")).Values);
-            Assert.Equal(5f, item.Fields[2].Value);
-            Assert.Equal(5f, Field(workflow, "items_total").Value);
+            Assert.Equal(5d, item.Fields[2].Value);
+            Assert.Equal(5d, Field(workflow, "items_total").Value);
 
             Set(workflow, "qty", "3");
-            Assert.Equal(4f, Field(workflow, "plus").Value);
+            Assert.Equal(4d, Field(workflow, "plus").Value);
             Assert.Equal("small", Field(workflow, "size").Value);
+            Set(workflow, "qty", "123456788");
+            Assert.Equal(123456789d, Field(workflow, "plus").Value);
 
             // the items after a removed one move up, and their fields with them
             var second = items.Add();
             second.Fields[0].UpdateValue("1", Actor.Element);
             second.Fields[1].UpdateValue("4", Actor.Element);
             items.Remove(item);
-            Assert.Equal(4f, Field(workflow, "items_total").Value);
+            Assert.Equal(4d, Field(workflow, "items_total").Value);
         }
 
         internal class Macro : IMacroCallHandler

@@ -53,10 +53,10 @@ namespace CustomForms.Core.Fields
         {
             var result = base.EvaluateCalculatedValue();
 
-            // Narrowing to float keeps about 7 significant digits, so 123456789.0 becomes
-            // 123456792.
+            // A double is kept as a double: narrowing it to float would keep only about 7
+            // significant digits, so 123456789.0 would become 123456792.
             if (result is double doubleResult)
-                return (float) doubleResult;
+                return doubleResult;
 
             return result;
         }
