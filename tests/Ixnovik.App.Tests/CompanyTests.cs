@@ -65,6 +65,14 @@ namespace Ixnovik.Tests
             await app.Do("tap Mercado Azul");
             await AppFixture.Until(() => app.Screen.TopPage is Pages.CompanyDetail, "the company's tab again");
             Assert.Equal("Mercado Azul", Model<ViewModels.Company>().Item.BrandName);
+
+            // and a contact's page stays on its contact when another one is saved
+            await app.Do("tap Contacts");
+            await app.Do("tap Eva Santos | Buyer");
+            await AppFixture.Until(() => app.Screen.TopPage is Pages.Contact, "the contact page");
+            await (await Db.Get<Contact>(c => c.Name == "Diogo Alves")).Save(sync: false);
+            await PhoneStandIn.UiThread.WhenIdle();
+            Assert.Equal("Eva Santos", Model<ViewModels.Contact>().Item.Name);
         }
 
         [Fact]

@@ -173,11 +173,13 @@ namespace Ixnovik.ViewModels
         }
 
 		/// <summary>
-		/// Swaps in the saved instance, then reloads its children and refreshes every binding.
+		/// Swaps in the saved instance of the shown contact, then reloads its children and refreshes
+		/// every binding; saves of other contacts are ignored.
 		/// </summary>
 		private void OnContactSaved(string database, Databases.Models.Messages.Model arg)
         {
             var contact = arg.Item as Databases.Models.Contact;
+            if (!contact.Id.Equals(Item.Id)) return;
             Item = contact;
             this.LoadData();
             AllPropertiesChanged();
