@@ -36,11 +36,11 @@ namespace Ixnovik.Tasks
         /// </summary>
         public async void Execute()
         {
-            var preExecuted = await this.OnPreExecute();
-            // A false or missing pre-step skips the main step and the post step.
-            if (!preExecuted) return;
             try
             {
+                var preExecuted = await this.OnPreExecute();
+                // A false pre-step skips the main step and the post step; a failed one is an error.
+                if (!preExecuted) return;
                 await this.ExecuteCallback;
             }
             catch (AggregateException ex)
