@@ -172,13 +172,15 @@ namespace IxnoVikCaltavikSoftware
 
                 string currentExe = Application.ExecutablePath;
 
+                // A running helper locks its executable, so it is stopped before the copy.
+                Run("sc", "stop IxnoVikNetworkHelper", true);
+                Thread.Sleep(500);
+
                 if (!string.Equals(currentExe, exeTarget, StringComparison.OrdinalIgnoreCase))
                     File.Copy(currentExe, exeTarget, true);
 
                 Run("icacls", "\"" + requests + "\" /grant *S-1-5-32-545:(OI)(CI)M /T /C", false);
                 Run("icacls", "\"" + responses + "\" /grant *S-1-5-32-545:(OI)(CI)M /T /C", false);
-                Run("sc", "stop IxnoVikNetworkHelper", true);
-                Thread.Sleep(500);
                 Run("sc", "delete IxnoVikNetworkHelper", true);
                 Thread.Sleep(500);
 
