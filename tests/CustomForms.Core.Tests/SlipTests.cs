@@ -64,14 +64,16 @@ namespace CustomForms.Core.Tests
             Assert.Null(Field(workflow, "copy").Value);
         }
 
-        private const string Timer = "\"p1\":{\"fields\":[{\"type\":\"timer\",\"name\":\"time\",\"interval\":10,\"label-format\":\"{0}\"}]}";
+        private static readonly string TimerForm = Form("\"#start\":\"#p1\",\"p1\":\"end\"",
+            "\"p1\":{\"fields\":[{\"type\":\"timer\",\"name\":\"time\",\"interval\":10,\"label-format\":\"{0}\"}]}");
 
         [Fact]
         public async Task TimerTicksAndStopsWithItsForm()
         {
-            var shown = (TimerField)Field(Start(Form("\"#start\":\"#p1\",\"p1\":\"end\"", Timer)), "time");
+            var shown = (TimerField)Field(Start(TimerForm), "time");
             await Task.Delay(100);
             Assert.True(shown.Value.Value<DateTime>(TimerField.TIMER) > DateTime.MinValue);
+            shown.StopTimer();
 
             // a form that nothing holds any more lets its timer go
             var timer = StartedTimer();
@@ -85,7 +87,7 @@ namespace CustomForms.Core.Tests
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static WeakReference StartedTimer() => new WeakReference(Field(Start(Form("\"#start\":\"#p1\",\"p1\":\"end\"", Timer)), "time"));
+        private static WeakReference StartedTimer() => new WeakReference(Field(Start(TimerForm), "time"));
 
         [Fact]
         public void NavigationFollowsTheWalkedPath()
